@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 using Microsoft.ProjectServer.Extension;
 
 using Project.LanteRia.SAP.HR.Data;
-using Project.LanteRia.SAP.HR.Data.DAO;
 using Project.LanteRia.SAP.HR.Xml;
 
 namespace Project.LanteRia.SAP.HR

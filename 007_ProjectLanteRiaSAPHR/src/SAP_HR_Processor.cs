@@ -5,10 +5,8 @@ using System.Xml;
 using System.Diagnostics;
 using System.Text;
 using System.Security;
-using EventLogging;
 
 using Project.LanteRia.SAP.HR.Data;
-using Project.LanteRia.SAP.HR.PDS;
 using Project.LanteRia.SAP.HR.Xml;
 
 using Microsoft.Win32;
@@ -25,7 +23,7 @@ namespace Project.LanteRia.SAP.HR
 		private bool activateResources = true;
 		private bool includeNTAccount = false;
 		private PDSInterface pds = null;
-		private EventLogging.EventLogging log = new EventLogging.EventLogging();
+		private EventLogging log = new EventLogging();
 		private XmlDocument xmlLog = null;
 		private string defaultStandardRate = "100";
 		private string defaultOvertimeRate = "120";

@@ -14,7 +14,7 @@ namespace Project.LanteRia.SAP.CO
 
 		public abstract XmlNode Result( XmlNode xSource );
 
-		protected EventLogging log = new Project.LanteRia.SAP.CO.EventLogging();
+		protected EventLogging log = new Project.LanteRia.SAP.EventLogging();
 
 		/// <summary>
 		/// Reads the logging name from a fresh Configuration, so every converter builds its own

@@ -9,8 +9,8 @@ namespace Project.LanteRia.SAP.CO
 		private global::SAPCOPDSExtender.PDSService.PDS myMSP;
 		private string sCookie ="";
 
-		private EventLogging log = new Project.LanteRia.SAP.CO.EventLogging();
-		private Configuration config = new Project.LanteRia.SAP.CO.Configuration();
+		private EventLogging log = new Project.LanteRia.SAP.EventLogging();
+		private Configuration config = new Project.LanteRia.SAP.Configuration();
 
 		public PDSCall()
 		{

@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using Microsoft.Win32;
+
+namespace ProjectLanteRiaSAP.Tests
+{
+	/// <summary>
+	/// Gives each test run a private Mono registry and event log, and registers a private copy of
+	/// the shipped settings file, as the README's registration step does.
+	/// </summary>
+	public static class TestEnv
+	{
+		public static readonly string Root = FindRoot();
+		public static readonly string Dir = Path.Combine(Path.GetTempPath(), "lanteria-tests-" + Guid.NewGuid().ToString("N"));
+		public static readonly string EventLogDir = Path.Combine(Dir, "eventlog");
+		public static string SettingsFile { get { return Path.Combine(Dir, "SAPConnector.xml"); } }
+
+		static TestEnv()
+		{
+			Directory.CreateDirectory(Dir);
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "registry"));
+			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + EventLogDir);
+			Directory.SetCurrentDirectory(Root);
+			ResetSettings();
+		}
+
+		/// <summary>Copies the shipped settings over the private copy and registers it.</summary>
+		public static void ResetSettings()
+		{
+			File.Copy(Path.Combine(Root, "001_ProjectLanteRiaSAP/config/SAPConnector.xml"), SettingsFile, true);
+			Register(SettingsFile);
+		}
+
+		public static void Register(string path)
+		{
+			Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Project\\LanteRia\\SAP").SetValue("CONFIGFILEPATH", path);
+		}
+
+		static string FindRoot()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "Directory.Build.props")))
+				dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+			return dir;
+		}
+	}
+}
