@@ -20,6 +20,7 @@ namespace ProjectLanteRiaSAP.Tests
 			Directory.CreateDirectory(Dir);
 			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Dir, "registry"));
 			Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + EventLogDir);
+			Environment.SetEnvironmentVariable("NTLM_USER_FILE", Path.Combine(Root, "stubs/SqlServer/ntlm_user_file"));
 			Directory.SetCurrentDirectory(Root);
 			ResetSettings();
 		}

@@ -39,10 +39,11 @@ namespace ProjectServerStandIn
 		{
 			Store.Open(dbFile);
 			Pds.SqlDataSource = "127.0.0.1," + sqlPort;
+			TdsServer.Start(sqlPort);
 			HttpListener listener = new HttpListener();
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			listener.Start();
-			Console.WriteLine("Project Server stand-in on http://127.0.0.1:" + port + "/ProjectServer/ with " + dbFile);
+			Console.WriteLine("Project Server stand-in on http://127.0.0.1:" + port + "/ProjectServer/ with " + dbFile + ", SQL Server stand-in on 127.0.0.1," + sqlPort);
 			while (true)
 			{
 				HttpListenerContext context = listener.GetContext();

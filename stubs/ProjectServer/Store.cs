@@ -63,6 +63,14 @@ namespace ProjectServerStandIn
 			return cmd;
 		}
 
+		public static SqliteCommand Command(string sql, System.Collections.Generic.IDictionary<string, object> parameters)
+		{
+			SqliteCommand cmd = new SqliteCommand(sql, db);
+			foreach (System.Collections.Generic.KeyValuePair<string, object> p in parameters)
+				cmd.Parameters.AddWithValue(p.Key, p.Value ?? DBNull.Value);
+			return cmd;
+		}
+
 		public static long NextID(string table, string column, string where, params object[] args)
 		{
 			return Convert.ToInt64(Scalar("SELECT IFNULL(MAX(" + column + "), 0) + 1 FROM " + table + " " + where, args));
