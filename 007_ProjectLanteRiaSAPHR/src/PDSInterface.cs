@@ -641,20 +641,15 @@ namespace Project.LanteRia.SAP.HR
 		/// <returns>Reply from PDS</returns>
 		public string CallPDS(string xmlCommand )
 		{
-			// The COM type is looked up on every call, but the instance is created once and reused
-			// for later calls on this object.
-			Type pdsType		= Type.GetTypeFromProgID("PDS.CMain");
-
+			// The instance is created once and reused for later calls on this object.
 			if ( pds == null )
 			{
-				if ( pdsType == null )
-					throw new ApplicationException("can't get Type(PDS.CMAIN)");
-
-				pds = Activator.CreateInstance(pdsType);
+				pds = Microsoft.VisualBasic.Interaction.CreateObject("PDS.CMain", "");
 
 				if ( pds == null )
 					throw new ApplicationException("can't get PDS Reference");
 			}
+			Type pdsType		= pds.GetType();
 		
 			object[] myarr  = new object[]{sessionCookie, xmlCommand};
 		

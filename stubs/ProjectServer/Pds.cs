@@ -12,7 +12,7 @@ namespace ProjectServerStandIn
 {
 	public delegate string XmlRequestEx(string sXML, string sPDSInfoEx, ref short nHandled);
 
-	public static class Pds
+	public static partial class Pds
 	{
 		/// <summary>The SQL Server stand-in's address, handed to the extenders in PDSConnect.</summary>
 		public static string SqlDataSource = "127.0.0.1";
@@ -49,6 +49,18 @@ namespace ProjectServerStandIn
 						case "ProjectCreate": return ProjectCreate(command);
 						case "ProjectsCheckout": return ProjectsCheck(command, 1);
 						case "ProjectsCheckin": return ProjectsCheck(command, 0);
+						case "ResourcesStatus": return ResourcesStatus();
+						case "ResourcesAdd": return ResourcesAdd(command);
+						case "ResourcesUpdate": return ResourcesUpdate(command);
+						case "ResourceActivate": return ResourceSet(command, "RES_IS_ACTIVE", 1);
+						case "ResourceDeactivate": return ResourceSet(command, "RES_IS_ACTIVE", 0);
+						case "ResourcesCheckout": return ResourceSet(command, "RES_CHECKEDOUT", 1);
+						case "ResourcesCheckin": return ResourceSet(command, "RES_CHECKEDOUT", 0);
+						case "ResourcesDelete": return ResourcesDelete(command);
+						case "ResourceCodeValues": return ResourceCodeValues(command);
+						case "ResourceCodeValuesUpdate": return ResourceCodeValuesUpdate(command);
+						case "EnterpriseOutlineCodes": return EnterpriseOutlineCodes(command);
+						case "EnterpriseOutlineCodeUpdate": return EnterpriseOutlineCodeUpdate(command);
 					}
 				}
 			}
@@ -93,13 +105,13 @@ namespace ProjectServerStandIn
 			return "<Reply><HRESULT>0</HRESULT><STATUS>" + status + "</STATUS><Error>" + SecurityElement.Escape(message) + "</Error></Reply>";
 		}
 
-		static string Text(XmlNode node, string path)
+		internal static string Text(XmlNode node, string path)
 		{
 			XmlNode n = node.SelectSingleNode(path);
 			return n == null ? null : n.InnerText;
 		}
 
-		static string E(object value)
+		internal static string E(object value)
 		{
 			return SecurityElement.Escape(Convert.ToString(value));
 		}
