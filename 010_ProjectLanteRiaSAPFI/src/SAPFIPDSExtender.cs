@@ -8,6 +8,7 @@ using System.Xml.XPath;
 using System.Diagnostics;
 
 using Project.LanteRia.SAP.FI;
+using Project.LanteRia.SAP.CO;
 
 namespace Project.LanteRia.SAP.FI
 {

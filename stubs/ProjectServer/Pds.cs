@@ -23,6 +23,7 @@ namespace ProjectServerStandIn
 			yield return new Project.LanteRia.SAP.CO.SAPCOPDSExtender().XMLRequestEx;
 			yield return new EnterpriseCustomFieldPDSExtender().XMLRequestEx;
 			yield return new SAP_HR_PDSExtension().XMLRequestEx;
+			yield return new Project.LanteRia.SAP.FI.SAPFIPDSExtender().XMLRequestEx;
 		}
 
 		public static string Request(string cookie, string xml)
@@ -49,6 +50,8 @@ namespace ProjectServerStandIn
 						case "ProjectCreate": return ProjectCreate(command);
 						case "ProjectsCheckout": return ProjectsCheck(command, 1);
 						case "ProjectsCheckin": return ProjectsCheck(command, 0);
+						case "ProjectsStatus": return ProjectsStatus(command);
+						case "ProjectData": return ProjectData(command);
 						case "ResourcesStatus": return ResourcesStatus();
 						case "ResourcesAdd": return ResourcesAdd(command);
 						case "ResourcesUpdate": return ResourcesUpdate(command);
@@ -130,6 +133,8 @@ namespace ProjectServerStandIn
 				projID, name, Convert.ToInt32(Text(project, "ProjectType") ?? "0"), Text(project, "StartDate"));
 			Store.Execute("INSERT INTO MSP_TASKS (PROJ_ID, TASK_ID, TASK_UID, TASK_NAME, TASK_OUTLINE_NUM, TASK_OUTLINE_LEVEL) VALUES (@p0, 0, 0, @p1, '0', 0)", projID, name);
 			AddTasks(projID, project.SelectNodes("Tasks/Task"));
+			AddResources(projID, project.SelectNodes("Resources/Resource"));
+			AddAssignments(projID, project.SelectNodes("Assignments/Assignment"));
 			return Ok("<Project><ProjectID>" + projID + "</ProjectID></Project>");
 		}
 
