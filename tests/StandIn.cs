@@ -56,7 +56,7 @@ namespace ProjectLanteRiaSAP.Tests
 			}
 		}
 
-		static int FreePort()
+		public static int FreePort()
 		{
 			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
 			l.Start();

@@ -50,6 +50,11 @@ namespace ProjectServerStandIn
 						case "ProjectCreate": return ProjectCreate(command);
 						case "ProjectsCheckout": return ProjectsCheck(command, 1);
 						case "ProjectsCheckin": return ProjectsCheck(command, 0);
+						case "PDSInfo": return Ok("<PDSInfo><Version>stand-in</Version><Database>" + E(Store.File) + "</Database></PDSInfo>");
+						case "ProjectTasksCreate": return ProjectPartsCreate(command, "MSP_TASKS", AddTasks);
+						case "ProjectResourcesCreate": return ProjectPartsCreate(command, "MSP_PROJECT_RESOURCES", AddResources);
+						case "ProjectCodeValuesUpdate": return ProjectCodeValuesUpdate(command);
+						case "EnterpriseOutlineCodesHierarchical": return EnterpriseOutlineCodesHierarchical();
 						case "ProjectsStatus": return ProjectsStatus(command);
 						case "ProjectData": return ProjectData(command);
 						case "ResourcesStatus": return ResourcesStatus();
@@ -122,9 +127,8 @@ namespace ProjectServerStandIn
 		/// <summary>Stores the project, a summary task (ID and UID 0) and its tasks.</summary>
 		static string ProjectCreate(XmlElement command)
 		{
-			XmlNode project = command.SelectSingleNode("Project");
-			if (project == null)
-				return Fail(1, "Project missing");
+			// The project's fields stand in a Project element or, as PDSAccess.CreateProject may send them, right in the command.
+			XmlNode project = command.SelectSingleNode("Project") ?? command;
 			string name = Text(project, "ProjectName") ?? Text(project, "Name");
 			if (string.IsNullOrEmpty(name))
 				return Fail(1, "ProjectName missing");
@@ -132,8 +136,8 @@ namespace ProjectServerStandIn
 			Store.Execute("INSERT INTO MSP_PROJECTS (PROJ_ID, PROJ_NAME, PROJ_TYPE, PROJ_START_DATE) VALUES (@p0, @p1, @p2, @p3)",
 				projID, name, Convert.ToInt32(Text(project, "ProjectType") ?? "0"), Text(project, "StartDate"));
 			Store.Execute("INSERT INTO MSP_TASKS (PROJ_ID, TASK_ID, TASK_UID, TASK_NAME, TASK_OUTLINE_NUM, TASK_OUTLINE_LEVEL) VALUES (@p0, 0, 0, @p1, '0', 0)", projID, name);
-			AddTasks(projID, project.SelectNodes("Tasks/Task"));
-			AddResources(projID, project.SelectNodes("Resources/Resource"));
+			AddTasks(projID, project.SelectNodes("Tasks/Task | Task"));
+			AddResources(projID, project.SelectNodes("Resources/Resource | Resource"));
 			AddAssignments(projID, project.SelectNodes("Assignments/Assignment"));
 			return Ok("<Project><ProjectID>" + projID + "</ProjectID></Project>");
 		}

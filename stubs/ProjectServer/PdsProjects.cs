@@ -14,8 +14,8 @@ namespace ProjectServerStandIn
 		{
 			foreach (XmlNode res in resources)
 			{
-				string euid = Text(res, "EnterpriseUniqueID");
-				string name = Text(res, "Name") ?? (euid == null ? null : (string)Store.Scalar("SELECT RES_NAME FROM MSP_RESOURCES WHERE RES_EUID = @p0", euid));
+				string euid = Text(res, "EnterpriseUniqueID") ?? Text(res, "ResourceUID");
+				string name = Text(res, "Name") ?? Text(res, "ResourceName") ?? (euid == null ? null : (string)Store.Scalar("SELECT RES_NAME FROM MSP_RESOURCES WHERE RES_EUID = @p0", euid));
 				long uid = Text(res, "UID") != null ? Convert.ToInt64(Text(res, "UID")) : Store.NextID("MSP_PROJECT_RESOURCES", "RES_UID", "WHERE PROJ_ID = @p0", projID);
 				Store.Execute("INSERT INTO MSP_PROJECT_RESOURCES (PROJ_ID, RES_UID, RES_NAME, RES_EUID) VALUES (@p0, @p1, @p2, @p3)", projID, uid, name, euid);
 			}
@@ -31,6 +31,36 @@ namespace ProjectServerStandIn
 					Store.Execute("INSERT INTO MSP_TIMEPHASED_DATA (PROJ_ID, ASSN_UID, TD_TYPE, TD_START, TD_FINISH, TD_UNIT, TD_VALUE) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
 						projID, uid, Text(td, "Type"), Text(td, "Start"), Text(td, "Finish"), Text(td, "Unit"), Text(td, "Value"));
 			}
+		}
+
+		/// <summary>Adds tasks or resources (given directly or in their list element) to an existing project.</summary>
+		static string ProjectPartsCreate(XmlElement command, string table, Action<long, XmlNodeList> add)
+		{
+			string projID = Text(command, "ProjectID");
+			if (Store.Scalar("SELECT PROJ_ID FROM MSP_PROJECTS WHERE PROJ_ID = @p0", projID) == null)
+				return Fail(1, "Project not found: " + projID);
+			string part = table == "MSP_TASKS" ? "Task" : "Resource";
+			add(Convert.ToInt64(projID), command.SelectNodes(part + "s/" + part + " | " + part));
+			return Ok("");
+		}
+
+		/// <summary>Sets outline code values of a project: OutlineCode elements with GUID and Value in their value attributes.</summary>
+		static string ProjectCodeValuesUpdate(XmlElement command)
+		{
+			string projID = Text(command, "ProjectID");
+			if (Store.Scalar("SELECT PROJ_ID FROM MSP_PROJECTS WHERE PROJ_ID = @p0", projID) == null)
+				return Fail(1, "Project not found: " + projID);
+			foreach (XmlNode code in command.SelectNodes("OutlineCode"))
+			{
+				string codeUID = Text(code, "GUID/@value"), valueUID = Text(code, "Value/@value");
+				if (Store.Scalar("SELECT VALUE_UID FROM MSP_OUTLINE_CODE_VALUES WHERE CODE_UID = @p0 AND VALUE_UID = @p1", codeUID, valueUID) == null)
+					return Fail(1, "Outline code value not found: " + codeUID + " " + valueUID);
+				Store.Execute("DELETE FROM MSP_PROJECT_CODE_VALUES WHERE PROJ_ID = @p0 AND CODE_UID = @p1", projID, codeUID);
+				Store.Execute("INSERT INTO MSP_PROJECT_CODE_VALUES (PROJ_ID, CODE_UID, VALUE_UID) VALUES (@p0, @p1, @p2)", projID, codeUID, valueUID);
+			}
+			if (Text(command, "AutoCheckin") == "1")
+				Store.Execute("UPDATE MSP_PROJECTS SET PROJ_CHECKEDOUT = 0 WHERE PROJ_ID = @p0", projID);
+			return Ok("");
 		}
 
 		/// <summary>Projects of the given type (0 when none is given): ID first, name second.</summary>

@@ -118,6 +118,31 @@ namespace ProjectServerStandIn
 			return Ok(s.Append("</OutlineCodes>").ToString());
 		}
 
+		/// <summary>
+		/// Read by position in PDSAccess: the list is Reply's fourth child and its first child is the
+		/// count, so code i is list child i + 1; a code's values are its child 5 (nested Nodes, each
+		/// with its value as child 2) and its masks child 6 (each with its separator as child 3).
+		/// </summary>
+		static string EnterpriseOutlineCodesHierarchical()
+		{
+			DataTable codes = Store.Query("SELECT * FROM MSP_OUTLINE_CODES ORDER BY CODE_UID");
+			StringBuilder s = new StringBuilder("<Hierarchical>1</Hierarchical><OutlineCodes><Count>" + codes.Rows.Count + "</Count>");
+			foreach (DataRow code in codes.Rows)
+				s.Append("<OutlineCode><UID>" + E(code["CODE_UID"]) + "</UID><Name>" + E(code["CODE_NAME"]) + "</Name><CodeType>" + code["CODE_TYPE"] + "</CodeType><OnlyLeaves>0</OnlyLeaves>" +
+					"<ValueCount>" + Store.Scalar("SELECT COUNT(*) FROM MSP_OUTLINE_CODE_VALUES WHERE CODE_UID = @p0", code["CODE_UID"]) + "</ValueCount>" +
+					OutlineNodes(code["CODE_UID"], null) + "<Masks>" + code["CODE_MASKS"] + "</Masks></OutlineCode>");
+			return Ok(s.Append("</OutlineCodes>").ToString());
+		}
+
+		static string OutlineNodes(object code, object parent)
+		{
+			StringBuilder s = new StringBuilder("<Nodes>");
+			foreach (DataRow v in Store.Query("SELECT * FROM MSP_OUTLINE_CODE_VALUES WHERE CODE_UID = @p0 AND PARENT_UID IS @p1 ORDER BY VALUE_UID", code, parent).Rows)
+				s.Append("<Node><UID>" + v["VALUE_UID"] + "</UID><ParentUID>" + v["PARENT_UID"] + "</ParentUID><Value>" + E(v["VALUE"]) + "</Value><Description>" + E(v["DESCRIPTION"]) + "</Description>" +
+					OutlineNodes(code, v["VALUE_UID"]) + "</Node>");
+			return s.Append("</Nodes>").ToString();
+		}
+
 		/// <summary>Replaces the values of the code (made when missing, as a resource code) by the given nodes and masks.</summary>
 		static string EnterpriseOutlineCodeUpdate(XmlElement command)
 		{
