@@ -145,7 +145,7 @@ namespace MyProjectAddin
 		private void OKButton_Click(object sender, System.EventArgs e)
 		{
 			//For this example, there is a MessageBox showing OK button clicked.
-			Interaction.MsgBox(AppInstance.Name + " AddIn operation on click.", MsgBoxStyle.OKOnly, "My Project Add-In");
+			Interaction.MsgBox(AppInstance.Name + " AddIn operation on click.", MsgBoxStyle.OkOnly, "My Project Add-In");
 		}
 
 		/// <summary>
