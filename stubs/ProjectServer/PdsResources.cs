@@ -2,6 +2,7 @@
 // MSP_RESOURCES, MSP_OUTLINE_CODES and MSP_OUTLINE_CODE_VALUES; resource text fields live in
 // MSP_TEXT_FIELDS with PROJ_ID 1 (the enterprise resource global) and TEXT_CATEGORY 1.
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using System.Xml;
@@ -143,7 +144,7 @@ namespace ProjectServerStandIn
 			return s.Append("</Nodes>").ToString();
 		}
 
-		/// <summary>Replaces the values of the code (made when missing, as a resource code) by the given nodes and masks.</summary>
+		/// <summary>Replaces the values of the code (made when missing, as a resource code) by the given nodes, and its masks.</summary>
 		static string EnterpriseOutlineCodeUpdate(XmlElement command)
 		{
 			foreach (XmlNode code in command.SelectNodes("OutlineCode"))
@@ -154,20 +155,27 @@ namespace ProjectServerStandIn
 					masks.Append("<Mask><Level>" + E(Text(mask, "Level")) + "</Level><Type>" + E(Text(mask, "Type")) + "</Type><Length>" + E(Text(mask, "Length") ?? "0") + "</Length><Separator>" + E(Text(mask, "Separator")) + "</Separator></Mask>");
 				Store.Execute("INSERT OR IGNORE INTO MSP_OUTLINE_CODES (CODE_UID, CODE_NAME, CODE_TYPE) VALUES (@p0, @p1, @p2)", uid, Text(code, "Name") ?? "Outline Code " + uid, Text(code, "CodeType") ?? "1");
 				Store.Execute("UPDATE MSP_OUTLINE_CODES SET CODE_MASKS = @p0 WHERE CODE_UID = @p1", masks.ToString(), uid);
-				Store.Execute("DELETE FROM MSP_OUTLINE_CODE_VALUES WHERE CODE_UID = @p0", uid);
-				AddOutlineValues(uid, null, code.SelectNodes("Nodes/Node"));
+				List<long> kept = new List<long>();
+				AddOutlineValues(uid, null, code.SelectNodes("Nodes/Node"), kept);
+				Store.Execute("DELETE FROM MSP_OUTLINE_CODE_VALUES WHERE CODE_UID = @p0 AND VALUE_UID NOT IN (" + string.Join(",", kept) + ")", uid);
 			}
 			return Ok("");
 		}
 
-		static void AddOutlineValues(string code, object parent, XmlNodeList nodes)
+		/// <summary>A value that stands again under the same parent keeps its UID.</summary>
+		static void AddOutlineValues(string code, object parent, XmlNodeList nodes, List<long> kept)
 		{
 			foreach (XmlNode node in nodes)
 			{
-				long uid = Store.NextID("MSP_OUTLINE_CODE_VALUES", "VALUE_UID", "");
-				Store.Execute("INSERT INTO MSP_OUTLINE_CODE_VALUES (VALUE_UID, CODE_UID, PARENT_UID, VALUE, DESCRIPTION) VALUES (@p0, @p1, @p2, @p3, @p4)",
-					uid, code, parent, Text(node, "Value"), Text(node, "Description"));
-				AddOutlineValues(code, uid, node.SelectNodes("Nodes/Node"));
+				object existing = Store.Scalar("SELECT VALUE_UID FROM MSP_OUTLINE_CODE_VALUES WHERE CODE_UID = @p0 AND PARENT_UID IS @p1 AND VALUE = @p2", code, parent, Text(node, "Value"));
+				long uid = existing != null ? Convert.ToInt64(existing) : Store.NextID("MSP_OUTLINE_CODE_VALUES", "VALUE_UID", "");
+				if (existing != null)
+					Store.Execute("UPDATE MSP_OUTLINE_CODE_VALUES SET DESCRIPTION = @p0 WHERE VALUE_UID = @p1", Text(node, "Description"), uid);
+				else
+					Store.Execute("INSERT INTO MSP_OUTLINE_CODE_VALUES (VALUE_UID, CODE_UID, PARENT_UID, VALUE, DESCRIPTION) VALUES (@p0, @p1, @p2, @p3, @p4)",
+						uid, code, parent, Text(node, "Value"), Text(node, "Description"));
+				kept.Add(uid);
+				AddOutlineValues(code, uid, node.SelectNodes("Nodes/Node"), kept);
 			}
 		}
 	}
