@@ -51,8 +51,8 @@ namespace ProjectServerStandIn
 						case "ProjectsCheckout": return ProjectsCheck(command, 1);
 						case "ProjectsCheckin": return ProjectsCheck(command, 0);
 						case "PDSInfo": return Ok("<PDSInfo><Version>stand-in</Version><Database>" + E(Store.File) + "</Database></PDSInfo>");
-						case "ProjectTasksCreate": return ProjectPartsCreate(command, "MSP_TASKS", AddTasks);
-						case "ProjectResourcesCreate": return ProjectPartsCreate(command, "MSP_PROJECT_RESOURCES", AddResources);
+						case "ProjectTasksCreate": return ProjectPartsCreate(command, "Task", AddTasks);
+						case "ProjectResourcesCreate": return ProjectPartsCreate(command, "Resource", AddResources);
 						case "ProjectCodeValuesUpdate": return ProjectCodeValuesUpdate(command);
 						case "EnterpriseOutlineCodesHierarchical": return EnterpriseOutlineCodesHierarchical();
 						case "ProjectsStatus": return ProjectsStatus(command);

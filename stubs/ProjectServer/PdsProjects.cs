@@ -34,12 +34,11 @@ namespace ProjectServerStandIn
 		}
 
 		/// <summary>Adds tasks or resources (given directly or in their list element) to an existing project.</summary>
-		static string ProjectPartsCreate(XmlElement command, string table, Action<long, XmlNodeList> add)
+		static string ProjectPartsCreate(XmlElement command, string part, Action<long, XmlNodeList> add)
 		{
 			string projID = Text(command, "ProjectID");
 			if (Store.Scalar("SELECT PROJ_ID FROM MSP_PROJECTS WHERE PROJ_ID = @p0", projID) == null)
 				return Fail(1, "Project not found: " + projID);
-			string part = table == "MSP_TASKS" ? "Task" : "Resource";
 			add(Convert.ToInt64(projID), command.SelectNodes(part + "s/" + part + " | " + part));
 			return Ok("");
 		}
