@@ -1,4 +1,3 @@
-using System.IO;
 using System.Xml;
 using Project.LanteRia.SAP.CO;
 using Xunit;
@@ -8,18 +7,6 @@ namespace ProjectLanteRiaSAP.Tests
 	public class COImportJobTests
 	{
 		const string Info = "<PDSInfoEx><UserName>sap</UserName><UserID>1</UserID><SOAPRequestCookie>TESTCOOKIE01</SOAPRequestCookie></PDSInfoEx>";
-
-		static string Example(string name)
-		{
-			return File.ReadAllText(Path.Combine(TestEnv.Root, "examples", name));
-		}
-
-		static XmlDocument Load(string xml)
-		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xml);
-			return doc;
-		}
 
 		static string Import(string xml)
 		{
@@ -49,7 +36,7 @@ namespace ProjectLanteRiaSAP.Tests
 		public void PSProjectWithHierarchyIsCreatedWithItsTasksAndFields()
 		{
 			StandIn.UseSettings();
-			XmlDocument result = Load(Import(Example("ProjectCreateSAP_PS.xml")));
+			XmlDocument result = TestEnv.Load(Import(TestEnv.Example("ProjectCreateSAP_PS.xml")));
 			Assert.Equal(2, result.SelectNodes("/Result/Reply[STATUS = '0']").Count);
 			string projID = result.SelectSingleNode("/Result/Reply/Project/ProjectID").InnerText;
 			Assert.Equal(9, result.SelectNodes("//CustomField[result = '1']").Count);
@@ -67,9 +54,9 @@ namespace ProjectLanteRiaSAP.Tests
 		public void HierarchyNumbersChildrenAndSiblingsAndSortsByID()
 		{
 			TestEnv.ResetSettings();
-			string xml = Example("ProjectCreateSAP_PS.xml");
+			string xml = TestEnv.Example("ProjectCreateSAP_PS.xml");
 			// Listed out of order, the tasks still come out sorted by their hierarchy IDs.
-			XmlDocument doc = Load(xml);
+			XmlDocument doc = TestEnv.Load(xml);
 			XmlNode data = doc.SelectSingleNode("//WBS_ELEMENT_DATA");
 			data.AppendChild(data.FirstChild);
 			XmlNode msp = Convert(doc.OuterXml);
@@ -88,10 +75,10 @@ namespace ProjectLanteRiaSAP.Tests
 		public void MissingHierarchyEntriesAreRejectedWithTheirIDs()
 		{
 			StandIn.UseSettings();
-			XmlDocument doc = Load(Example("ProjectCreateSAP_PS.xml"));
+			XmlDocument doc = TestEnv.Load(TestEnv.Example("ProjectCreateSAP_PS.xml"));
 			XmlNode last = doc.SelectSingleNode("//WBS_HIERARCHY[WBS_ELEMENT = 'P-1000-02']");
 			last.ParentNode.RemoveChild(last);
-			XmlDocument reply = Load(Import(doc.OuterXml));
+			XmlDocument reply = TestEnv.Load(Import(doc.OuterXml));
 			Assert.Equal("10100", reply.SelectSingleNode("/Reply/STATUS").InnerText);
 			Assert.Contains("This are the task IDs P-1000-02; ", reply.SelectSingleNode("//Error").InnerText);
 		}
@@ -100,7 +87,7 @@ namespace ProjectLanteRiaSAP.Tests
 		public void WithoutHierarchyTasksAreNumberedFlat()
 		{
 			TestEnv.ResetSettings();
-			XmlNode msp = Convert(Example("ProjectCreateSAP_Flat.xml"));
+			XmlNode msp = Convert(TestEnv.Example("ProjectCreateSAP_Flat.xml"));
 			Assert.Equal("1:1:1:Inspection 2:2:1:Repair", Tasks(msp));
 			Assert.Equal("Maintenance.Published", msp.SelectSingleNode("ProjectCreate/Project/ProjectName").InnerText);
 		}
@@ -109,7 +96,7 @@ namespace ProjectLanteRiaSAP.Tests
 		public void OrderWithoutProjectTakesTheCOChain()
 		{
 			TestEnv.ResetSettings();
-			XmlNode msp = Convert(Example("ProjectCreateSAP_CO.xml"));
+			XmlNode msp = Convert(TestEnv.Example("ProjectCreateSAP_CO.xml"));
 			XmlNode project = msp.SelectSingleNode("ProjectCreate/Project");
 			Assert.Equal("Pump overhaul.Published", project.SelectSingleNode("ProjectName").InnerText);
 			Assert.Equal("20270301", project.SelectSingleNode("StartDate").InnerText);
@@ -124,14 +111,14 @@ namespace ProjectLanteRiaSAP.Tests
 		public void RequestsThatFailTheSchemaOrTheRootAreRejected()
 		{
 			StandIn.UseSettings();
-			XmlDocument reply = Load(Import("<Request><ProjectCreateSAP><UNKNOWN>1</UNKNOWN></ProjectCreateSAP></Request>"));
+			XmlDocument reply = TestEnv.Load(Import("<Request><ProjectCreateSAP><UNKNOWN>1</UNKNOWN></ProjectCreateSAP></Request>"));
 			Assert.Equal("10100", reply.SelectSingleNode("/Reply/STATUS").InnerText);
 			Assert.Contains("Validation failed", reply.SelectSingleNode("//Error").InnerText);
 
 			Project.LanteRia.SAP.CO.SAPCOPDSExtender ext = new Project.LanteRia.SAP.CO.SAPCOPDSExtender();
 			short handled = 0;
 			ext.IsRequestError("<Request><ProjectCreateSAP/></Request>", Info, ref handled);
-			reply = Load(ext.ProjectCreateSAP("<ProjectCreateSAP/>", ""));
+			reply = TestEnv.Load(ext.ProjectCreateSAP("<ProjectCreateSAP/>", ""));
 			Assert.Equal("10000", reply.SelectSingleNode("/Reply/STATUS").InnerText);
 			Assert.Contains("Root Tag is not a request tag", reply.SelectSingleNode("//Error").InnerText);
 		}

@@ -5,18 +5,11 @@ namespace ProjectLanteRiaSAP.Tests
 {
 	public class CustomFieldJobTests
 	{
-		static XmlDocument Load(string xml)
-		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xml);
-			return doc;
-		}
-
 		[Fact]
 		public void TestCommandReachesTheExtenderThroughTheProjectServer()
 		{
 			StandIn.UseSettings();
-			XmlDocument reply = Load(StandIn.Send("<Request><Test/></Request>"));
+			XmlDocument reply = TestEnv.Load(StandIn.Send("<Request><Test/></Request>"));
 			Assert.Equal("0", reply.SelectSingleNode("/Reply/STATUS").InnerText);
 			Assert.Equal("Test", reply.SelectSingleNode("/Reply/Test").InnerText);
 		}
@@ -34,14 +27,14 @@ namespace ProjectLanteRiaSAP.Tests
 		public void TextFieldsAreWrittenOncePerTaskAndFieldAndThenUpdated()
 		{
 			StandIn.UseSettings();
-			XmlDocument created = Load(StandIn.Send("<Request><ProjectCreate><Project><ProjectName>CF job</ProjectName><Tasks>" +
+			XmlDocument created = TestEnv.Load(StandIn.Send("<Request><ProjectCreate><Project><ProjectName>CF job</ProjectName><Tasks>" +
 				"<Task><ID>1</ID><Name>A</Name><WBS>1</WBS></Task><Task><ID>2</ID><Name>B</Name><WBS>1.1</WBS></Task></Tasks></Project></ProjectCreate></Request>"));
 			string projID = created.SelectSingleNode("//ProjectID").InnerText;
 
-			XmlDocument reply = Load(Update("CF job", "P-2"));
+			XmlDocument reply = TestEnv.Load(Update("CF job", "P-2"));
 			Assert.Equal("0", reply.SelectSingleNode("/Reply/STATUS").InnerText);
 			Assert.Equal(2, reply.SelectNodes("//CustomField[result = '1']").Count);
-			Load(Update("CF job", "P-2b"));
+			TestEnv.Load(Update("CF job", "P-2b"));
 
 			System.Data.DataTable rows = ProjectServerStandIn.Store.Query("SELECT TEXT_REF_UID, TEXT_VALUE FROM MSP_TEXT_FIELDS WHERE PROJ_ID = @p0 AND TEXT_CATEGORY = 0 ORDER BY TEXT_REF_UID", projID);
 			Assert.Equal(2, rows.Rows.Count);
@@ -54,11 +47,11 @@ namespace ProjectLanteRiaSAP.Tests
 		public void UnknownProjectOrMissingPartsAreRejected()
 		{
 			StandIn.UseSettings();
-			XmlDocument reply = Load(Update("no such project", "x"));
+			XmlDocument reply = TestEnv.Load(Update("no such project", "x"));
 			Assert.Equal("1", reply.SelectSingleNode("/Reply/STATUS").InnerText);
 			Assert.StartsWith("Error read project Id from database", reply.SelectSingleNode("//Error").InnerText);
 
-			reply = Load(StandIn.Send("<Request><EnterpriseCustomFieldValueUpdate><CustomFields/></EnterpriseCustomFieldValueUpdate></Request>"));
+			reply = TestEnv.Load(StandIn.Send("<Request><EnterpriseCustomFieldValueUpdate><CustomFields/></EnterpriseCustomFieldValueUpdate></Request>"));
 			Assert.Equal("1016", reply.SelectSingleNode("/Reply/STATUS").InnerText);
 		}
 	}

@@ -8,19 +8,12 @@ namespace ProjectLanteRiaSAP.Tests
 	{
 		const string Info = "<PDSInfoEx><UserName>anna</UserName><UserID>7</UserID><UserGUID>g</UserGUID><PDSConnect>Data Source=127.0.0.1;Initial Catalog=ProjectServer;User ID=sa</PDSConnect><BasePath>/b</BasePath><DBType>1</DBType><SOAPRequestCookie>c00kie</SOAPRequestCookie></PDSInfoEx>";
 
-		static XmlDocument Load(string xml)
-		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xml);
-			return doc;
-		}
-
 		[Fact]
 		public void TestCommandIsHandledAndAnsweredInItsOwnElement()
 		{
 			EnterpriseCustomFieldPDSExtender ext = new EnterpriseCustomFieldPDSExtender();
 			short handled = 0;
-			XmlDocument reply = Load(ext.XMLRequestEx("<Request><Test/></Request>", Info, ref handled));
+			XmlDocument reply = TestEnv.Load(ext.XMLRequestEx("<Request><Test/></Request>", Info, ref handled));
 			Assert.Equal(1, handled);
 			Assert.Equal("0", reply.SelectSingleNode("/Reply/HRESULT").InnerText);
 			Assert.Equal("0", reply.SelectSingleNode("/Reply/STATUS").InnerText);
@@ -36,7 +29,7 @@ namespace ProjectLanteRiaSAP.Tests
 		{
 			EnterpriseCustomFieldPDSExtender ext = new EnterpriseCustomFieldPDSExtender();
 			short handled = 1;
-			XmlDocument reply = Load(ext.XMLRequestEx("<Request><Other/></Request>", Info, ref handled));
+			XmlDocument reply = TestEnv.Load(ext.XMLRequestEx("<Request><Other/></Request>", Info, ref handled));
 			Assert.Equal(0, handled);
 			Assert.Equal("10001", reply.SelectSingleNode("/Reply/STATUS").InnerText);
 			Assert.Equal("Unknown request", reply.SelectSingleNode("/Reply/Other/Error").InnerText);

@@ -16,11 +16,6 @@ namespace ProjectLanteRiaSAP.Tests
 	{
 		const string Info = "<PDSInfoEx><UserName>sap</UserName><UserID>1</UserID><SOAPRequestCookie>TESTCOOKIE01</SOAPRequestCookie></PDSInfoEx>";
 
-		static string Example(string name)
-		{
-			return File.ReadAllText(Path.Combine(TestEnv.Root, "examples", name));
-		}
-
 		static string Import(string xml)
 		{
 			short handled = 0;
@@ -51,7 +46,7 @@ namespace ProjectLanteRiaSAP.Tests
 			RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Project\\LanteRia\\SAP");
 			key.SetValue("forceDeleteResources", "false");
 
-			Assert.Contains("<STATUS>0</STATUS>", Import(Example("ProcessHRDataSAP.xml")));
+			Assert.Contains("<STATUS>0</STATUS>", Import(TestEnv.Example("ProcessHRDataSAP.xml")));
 			DataRow anna = Resource("00001001");
 			Assert.Equal("Anna Berg (00001001)", anna["RES_NAME"]);
 			Assert.Equal("Anna.Berg@example.com", anna["RES_EMAIL"]);
@@ -67,16 +62,16 @@ namespace ProjectLanteRiaSAP.Tests
 			Assert.Equal(3, log.SelectNodes("/ProcessHR/ResourceMapping/Success").Count);
 			Assert.Equal(1, log.SelectNodes("/ProcessHR/OrganizationStructure/Success").Count);
 
-			Import(Example("ProcessHRDataSAP_Second.xml"));
+			Import(TestEnv.Example("ProcessHRDataSAP_Second.xml"));
 			Assert.Equal("90", Resource("00001001")["RES_STD_RATE"]);
 			Assert.Equal(0L, Resource("00001003")["RES_IS_ACTIVE"]);
 			Assert.Equal(1L, Resource("00001002")["RES_IS_ACTIVE"]);
 
-			Import(Example("ProcessHRDataSAP.xml"));
+			Import(TestEnv.Example("ProcessHRDataSAP.xml"));
 			Assert.Equal(1L, Resource("00001003")["RES_IS_ACTIVE"]);
 
 			key.SetValue("forceDeleteResources", "true");
-			Import(Example("ProcessHRDataSAP_Second.xml"));
+			Import(TestEnv.Example("ProcessHRDataSAP_Second.xml"));
 			key.SetValue("forceDeleteResources", "false");
 			Assert.Null(Resource("00001003"));
 			Assert.NotNull(Resource("00001001"));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Xml;
 using Microsoft.Win32;
 
 namespace ProjectLanteRiaSAP.Tests
@@ -35,6 +36,19 @@ namespace ProjectLanteRiaSAP.Tests
 		public static void Register(string path)
 		{
 			Registry.LocalMachine.CreateSubKey("SOFTWARE\\Microsoft\\Project\\LanteRia\\SAP").SetValue("CONFIGFILEPATH", path);
+		}
+
+		public static XmlDocument Load(string xml)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(xml);
+			return doc;
+		}
+
+		/// <summary>The text of a file in examples/.</summary>
+		public static string Example(string name)
+		{
+			return File.ReadAllText(Path.Combine(Root, "examples", name));
 		}
 
 		static string FindRoot()
