@@ -97,13 +97,14 @@ namespace ProjectLanteRiaSAP.Tests
 			string saved = Post(page, new Dictionary<string, string> {
 				{ "T_ProjectServerAdress", "http://127.0.0.1:9999/ProjectServer/" }, { "D_LogLevel", "warning" }, { "TB_StandardRate", "95" },
 				{ "CB_ActivateRes", null }, { "D_ResourcenSAPID", "205521546" }, { "B_WriteXML", "Save configuration" } });
-			Assert.Equal("Configuration saved successfully.", Alert(saved));
+			Assert.Equal("Configuration saved successfully. Remember, resource enterprise field values for Finance WBS and HR modules should not differ from each other.", Alert(saved));
 			XmlDocument settings = new XmlDocument();
 			settings.Load(TestEnv.SettingsFile);
 			Assert.Equal("http://127.0.0.1:9999/ProjectServer/", settings.SelectSingleNode("//System/ProjectServerAddress").InnerText);
 			Assert.Equal("warning", settings.SelectSingleNode("//System/Logging/Level").InnerText);
 			Assert.Equal("95", settings.SelectSingleNode("//HRModul/Defaults/StandardRate").InnerText);
 			Assert.Equal("0", settings.SelectSingleNode("//HRModul/Control/ActivateResources").InnerText);
+			Assert.Equal("205521546", settings.SelectSingleNode("//FIModul/ResourceSAPIDCustomField").InnerText);
 			Assert.Equal(".Published", settings.SelectSingleNode("//COModul/Project/TagConversion/Tag[TagName = 'DESCRIPTION']/Reformat/PostValue").InnerText);
 
 			string drop = Path.Combine(TestEnv.Dir, "drop");

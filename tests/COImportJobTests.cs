@@ -61,6 +61,10 @@ namespace ProjectLanteRiaSAP.Tests
 			data.AppendChild(data.FirstChild);
 			XmlNode msp = Convert(doc.OuterXml);
 			Assert.Equal("1:1:1:Engineering 2:1.1:2:Basic-design 3:1.2:2:Detail design 4:2:1:Construction", Tasks(msp));
+			// A root entry without UP and with an empty LEFT is still the root.
+			XmlNode up = doc.SelectSingleNode("//WBS_HIERARCHY[WBS_ELEMENT = 'P-1000-01']/UP");
+			up.ParentNode.RemoveChild(up);
+			Assert.Equal("1:1:1:Engineering 2:1.1:2:Basic-design 3:1.2:2:Detail design 4:2:1:Construction", Tasks(Convert(doc.OuterXml)));
 			XmlNode start = msp.SelectSingleNode("ProjectCreate/Project/Tasks/Task[ID = '2']");
 			Assert.Equal("4", start.SelectSingleNode("ConstraintType").InnerText);
 			Assert.Null(start.SelectSingleNode("WBS_LEVEL"));
@@ -69,6 +73,11 @@ namespace ProjectLanteRiaSAP.Tests
 			XmlNode update = msp.SelectSingleNode("EnterpriseCustomFieldValueUpdate");
 			Assert.Equal("Plant extension.Published", update.SelectSingleNode("ProjectName").InnerText);
 			Assert.Equal("400100", update.SelectSingleNode("CustomFields/CustomField[DestinationID = '3' and FieldID = '188743735']/Value").InnerText);
+
+			// The PDS reply goes back through the result side of the chain, which leaves it as it is.
+			XmlDocument sap = TestEnv.Load(xml);
+			XmlNode reply = TestEnv.Load("<Result><Reply><HRESULT>0</HRESULT><STATUS>0</STATUS></Reply></Result>").DocumentElement;
+			Assert.Equal(reply.OuterXml, new SAPConverterFactory().CreateProjectCreateConverter(sap.DocumentElement).Result(reply).OuterXml);
 		}
 
 		[Fact]
@@ -96,6 +105,11 @@ namespace ProjectLanteRiaSAP.Tests
 		public void OrderWithoutProjectTakesTheCOChain()
 		{
 			TestEnv.ResetSettings();
+			// Tag names that the CO field mapping does not know are left out of its field list.
+			Project.LanteRia.SAP.Configuration config = new Project.LanteRia.SAP.Configuration();
+			config.SetConfigCOProjectCustomField("188743798", "NETWORK", "5");
+			config.SetConfigCOProjectCustomField("188743799", "PROFIT_CTR", "5");
+			config.writeConfigData();
 			XmlNode msp = Convert(TestEnv.Example("ProjectCreateSAP_CO.xml"));
 			XmlNode project = msp.SelectSingleNode("ProjectCreate/Project");
 			Assert.Equal("Pump overhaul.Published", project.SelectSingleNode("ProjectName").InnerText);
@@ -121,6 +135,9 @@ namespace ProjectLanteRiaSAP.Tests
 			reply = TestEnv.Load(ext.ProjectCreateSAP("<ProjectCreateSAP/>", ""));
 			Assert.Equal("10000", reply.SelectSingleNode("/Reply/STATUS").InnerText);
 			Assert.Contains("Root Tag is not a request tag", reply.SelectSingleNode("//Error").InnerText);
+			reply = TestEnv.Load(ext.ProjectCreateSAP("<Request>", ""));
+			Assert.Equal("10000", reply.SelectSingleNode("/Reply/STATUS").InnerText);
+			Assert.Contains("Error in processing Data", reply.SelectSingleNode("//Error").InnerText);
 		}
 	}
 }

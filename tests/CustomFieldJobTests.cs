@@ -34,12 +34,12 @@ namespace ProjectLanteRiaSAP.Tests
 			XmlDocument reply = TestEnv.Load(Update("CF job", "P-2"));
 			Assert.Equal("0", reply.SelectSingleNode("/Reply/STATUS").InnerText);
 			Assert.Equal(2, reply.SelectNodes("//CustomField[result = '1']").Count);
-			TestEnv.Load(Update("CF job", "P-2b"));
+			TestEnv.Load(Update("CF job", "P-2'b"));
 
 			System.Data.DataTable rows = ProjectServerStandIn.Store.Query("SELECT TEXT_REF_UID, TEXT_VALUE FROM MSP_TEXT_FIELDS WHERE PROJ_ID = @p0 AND TEXT_CATEGORY = 0 ORDER BY TEXT_REF_UID", projID);
 			Assert.Equal(2, rows.Rows.Count);
 			Assert.Equal("P-1", rows.Rows[0]["TEXT_VALUE"]);
-			Assert.Equal("P-2b", rows.Rows[1]["TEXT_VALUE"]);
+			Assert.Equal("P-2'b", rows.Rows[1]["TEXT_VALUE"]);
 			Assert.Equal(1L, ProjectServerStandIn.Store.Scalar("SELECT PROJ_EXT_EDITED_TEXT FROM MSP_PROJECTS WHERE PROJ_ID = @p0", projID));
 		}
 
@@ -53,6 +53,15 @@ namespace ProjectLanteRiaSAP.Tests
 
 			reply = TestEnv.Load(StandIn.Send("<Request><EnterpriseCustomFieldValueUpdate><CustomFields/></EnterpriseCustomFieldValueUpdate></Request>"));
 			Assert.Equal("1016", reply.SelectSingleNode("/Reply/STATUS").InnerText);
+		}
+
+		[Fact]
+		public void DatabaseReadsXmlAndNullColumns()
+		{
+			Project.LanteRia.SAP.CO.Database data = new Project.LanteRia.SAP.CO.Database("Data Source=127.0.0.1," + StandIn.SqlPort + ";Initial Catalog=ProjectServer;User ID=sa");
+			Assert.Equal("<a>1</a><b />", data.ExecuteXmlQuery("SELECT '<a>1</a><b/>'"));
+			Assert.Equal("<Rows><Item A=\"\" B=\"x\" /></Rows>", data.DataReaderToXml(data.ExecuteDataReaderQuery("SELECT NULL AS A, 'x' AS B"), "Rows", ""));
+			data.CloseConnection();
 		}
 	}
 }

@@ -49,6 +49,10 @@ namespace ProjectLanteRiaSAP.Tests
 			Assert.True(ext.IsRequestError("<Request>", Info, ref handled));
 			Assert.StartsWith("XML parse errorMessage", ext.ErrorMessage);
 			Assert.Equal(0, handled);
+
+			XmlDocument reply = TestEnv.Load(new EnterpriseCustomFieldPDSExtender().XMLRequestEx("<Request/>", Info, ref handled));
+			Assert.Equal("10002", reply.SelectSingleNode("/Reply/STATUS").InnerText);
+			Assert.Equal("Extender method not specified", reply.SelectSingleNode("/Reply/Error").InnerText);
 		}
 
 		[Fact]

@@ -48,6 +48,20 @@ namespace ProjectLanteRiaSAP.Tests
 		}
 
 		[Fact]
+		public void AccountTakesShortOrMissingPartsAsTheyAre()
+		{
+			WindowsAccountFormula f = new WindowsAccountFormula();
+			f.NameBegin = "EmployeeFirstname";
+			f.FormulaForNameBegin = "firstTwoCharacters";
+			f.NameEnd = "EmployeeLastname";
+			f.FormulaForNameEnd = "firstCharacter";
+			HumanResource r = Anna();
+			r.EmployeeFirstname = "A";
+			r.EmployeeLastname = "";
+			Assert.Equal("\\A", f.getNTAccount(r));
+		}
+
+		[Fact]
 		public void ResourceNameFallsBackAndXmlLeavesOutUnsetParts()
 		{
 			HumanResource r = Anna();

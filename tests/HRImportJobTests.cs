@@ -75,6 +75,14 @@ namespace ProjectLanteRiaSAP.Tests
 			key.SetValue("forceDeleteResources", "false");
 			Assert.Null(Resource("00001003"));
 			Assert.NotNull(Resource("00001001"));
+
+			// Without the organisation outline code the mappings are skipped and the resource
+			// global is checked in again.
+			config = new Project.LanteRia.SAP.Configuration();
+			config.SetConfigHRControlOrganisationUnitField("205521599");
+			config.writeConfigData();
+			Import("<Request><ProcessHRDataSAP><resourcemapping><mapping><perno>00001001</perno><org_unit>50000001</org_unit></mapping></resourcemapping></ProcessHRDataSAP></Request>");
+			Assert.Equal(0L, Store.Scalar("SELECT PROJ_CHECKEDOUT FROM MSP_PROJECTS WHERE PROJ_TYPE = 3"));
 		}
 
 		[Fact]

@@ -27,18 +27,19 @@ namespace ProjectLanteRiaSAP.Tests
 			added.LoadXml(StandIn.Send("<Request><ResourcesAdd><Resources><Resource><Name>IP " + Run + "</Name></Resource></Resources></ResourcesAdd></Request>"));
 			string resource = added.SelectSingleNode("//ResourceUID").InnerText;
 			PDSSample control = LoggedOn();
-			Assert.Equal("0", control.CreateProj("<Project><ProjectName>IP template " + Run + "</ProjectName><ProjectType>1</ProjectType></Project>"));
+			Assert.Equal("0", control.CreateProj("<Project><ProjectName>IP R&amp;D template " + Run + "</ProjectName><ProjectType>1</ProjectType></Project>"));
 			Assert.Equal("0", control.CreateProj("<ProjectName>IP project " + Run + "</ProjectName>"));
 			Assert.Equal("0", control.AddTasks("<Task><Name>Plan</Name><Duration>30d</Duration></Task><Task><Name>Build</Name></Task>"));
 			Assert.Equal("0", control.AddResources("<Resource><ResourceUID>" + resource + "</ResourceUID><ResourceName>IP " + Run + "</ResourceName></Resource>"));
 
-			Assert.Contains("<Name>IP template " + Run + "</Name>", control.GetTemplateNames());
+			Assert.Contains("<Name>IP R&amp;D template " + Run + "</Name>", control.GetTemplateNames());
 			Assert.DoesNotContain("IP project " + Run, control.GetTemplateNames());
 			Assert.Contains("<UID>" + resource + "</UID><Name>IP " + Run + "</Name><K" + resource + "/>", control.GetResources());
 			object projID = ProjectServerStandIn.Store.Scalar("SELECT PROJ_ID FROM MSP_PROJECTS WHERE PROJ_NAME = @p0", "IP project " + Run);
 			Assert.Equal(2L, ProjectServerStandIn.Store.Scalar("SELECT COUNT(*) FROM MSP_TASKS WHERE PROJ_ID = @p0 AND TASK_ID > 0", projID));
 			Assert.Equal(0L, ProjectServerStandIn.Store.Scalar("SELECT PROJ_CHECKEDOUT FROM MSP_PROJECTS WHERE PROJ_ID = @p0", projID));
 			Assert.Equal("abc -> Is what you typed!", control.GetText("abc"));
+			control.SetSite(null);
 		}
 
 		[Fact]

@@ -23,6 +23,7 @@ namespace ProjectLanteRiaSAP.Tests
 				"<Rename><NewName>Name</NewName></Rename><Reformat><PreValue>[</PreValue><PostValue>]</PostValue></Reformat>");
 			Assert.Equal(1, result.Count);
 			Assert.Equal("<Name>[a-b!]</Name>", result[0].OuterXml);
+			Assert.Equal("<X>R&amp;D-1</X>", Convert("<X>R&amp;D_1</X>", "<Replaces><Replace><Old>_</Old><New>-</New></Replace></Replaces>")[0].OuterXml);
 		}
 
 		[Fact]

@@ -627,10 +627,12 @@ namespace Project.LanteRia.SAP
             //put SAP tag names in an array
             foreach (XmlNode child in childNodes)
             {
-                // PSCOFieldMapping returns an empty string for every unmapped name. A second
-                // unmapped TagName therefore produces a duplicate empty key, and Add throws
-                // ArgumentException. Duplicate mapped names throw in the same way.
-                result.Add(PSCOFieldMapping(child.InnerXml), child.InnerXml);
+                // PSCOFieldMapping returns an empty string for every unmapped name; such names
+                // have no SAP field and are left out. Duplicate mapped names make Add throw
+                // ArgumentException.
+                string sapFieldName = PSCOFieldMapping(child.InnerXml);
+                if (sapFieldName.Length > 0)
+                    result.Add(sapFieldName, child.InnerXml);
                 count++;
             }
 
@@ -1340,7 +1342,7 @@ namespace Project.LanteRia.SAP
         **********************************************/
         public string GetHRXMLLogPath()
         {
-            return configHR.SelectSingleNode("descendant:: Control/XMLLogPath").InnerXml;
+            return configHR.SelectSingleNode("descendant:: Control/XMLLogPath").InnerText;
         }
 
         /**********************************************
@@ -1443,7 +1445,7 @@ namespace Project.LanteRia.SAP
 
         public void SetConfigHRConotrolXmlLogPath(string sValue)
         {
-            configHR.SelectSingleNode("descendant::Control/XMLLogPath").InnerXml = sValue;
+            configHR.SelectSingleNode("descendant::Control/XMLLogPath").InnerText = sValue;
         }
 
         /**********************************************
@@ -1522,7 +1524,7 @@ namespace Project.LanteRia.SAP
 
         public void SetConfigSYDropDownFolderPath(string sPath)
         {
-            configSY.SelectSingleNode("descendant::FilePathes/DropDownFolder").InnerXml = sPath;
+            configSY.SelectSingleNode("descendant::FilePathes/DropDownFolder").InnerText = sPath;
         }
 
         public void SetConfigsYProjectServerAddress(string adress)
@@ -1547,22 +1549,22 @@ namespace Project.LanteRia.SAP
 
         public void SetConfigSYSAPSchemaPath(string path)
         {
-            configSY.SelectSingleNode("child::FilePathes/SAPSchemaFilePath").InnerXml = path;
+            configSY.SelectSingleNode("child::FilePathes/SAPSchemaFilePath").InnerText = path;
         }
 
         public void SetConfigSYMSPSchemaPath(string path)
         {
-            configSY.SelectSingleNode("child::FilePathes/MSPSchemaFilePath").InnerXml = path;
+            configSY.SelectSingleNode("child::FilePathes/MSPSchemaFilePath").InnerText = path;
         }
 
         public void SetConfigSYOutputPath(string path)
         {
-            configSY.SelectSingleNode("child::FilePathes/OutputPath").InnerXml = path;
+            configSY.SelectSingleNode("child::FilePathes/OutputPath").InnerText = path;
         }
 
         public void SetConfigSYFIStylesheet(string path)
         {
-            configSY.SelectSingleNode("child::FilePathes/FIStylesheet").InnerXml = path;
+            configSY.SelectSingleNode("child::FilePathes/FIStylesheet").InnerText = path;
         }
 
         /**********************************************
@@ -1593,7 +1595,7 @@ namespace Project.LanteRia.SAP
         **********************************************/
         public string GetConfigSYDropDownFolderPath()
         {
-            return configSY.SelectSingleNode("descendant::FilePathes/DropDownFolder").InnerXml;
+            return configSY.SelectSingleNode("descendant::FilePathes/DropDownFolder").InnerText;
         }
 
         /**********************************************
@@ -1602,7 +1604,7 @@ namespace Project.LanteRia.SAP
         **********************************************/
         public string GetConfigConfigSYConfigSchemaPath()
         {
-            return configSY.SelectSingleNode("descendant::FilePathes/ConfigSchema").InnerXml;
+            return configSY.SelectSingleNode("descendant::FilePathes/ConfigSchema").InnerText;
         }
 
         /**********************************************
@@ -1610,7 +1612,7 @@ namespace Project.LanteRia.SAP
         **********************************************/
         public string GetConfigOutputFilePath()
         {
-            return configSY.SelectSingleNode("descendant::FilePathes/OutputPath").InnerXml;
+            return configSY.SelectSingleNode("descendant::FilePathes/OutputPath").InnerText;
         }
 
         /**********************************************
@@ -1618,7 +1620,7 @@ namespace Project.LanteRia.SAP
         **********************************************/
         public string GetConfigFIStyleSheetPath()
         {
-            return configSY.SelectSingleNode("descendant::FilePathes/FIStylesheet").InnerXml;
+            return configSY.SelectSingleNode("descendant::FilePathes/FIStylesheet").InnerText;
         }
 
         /**********************************************
@@ -1630,7 +1632,7 @@ namespace Project.LanteRia.SAP
             // Unlike the other path getters, a missing element gives an empty string instead of
             // throwing.
             if (configSY.SelectSingleNode("child::FilePathes/SAPSchemaFilePath") != null)
-                return configSY.SelectSingleNode("child::FilePathes/SAPSchemaFilePath").InnerXml;
+                return configSY.SelectSingleNode("child::FilePathes/SAPSchemaFilePath").InnerText;
             else
                 return "";
         }
@@ -2169,6 +2171,10 @@ namespace Project.LanteRia.SAP
             {
                 throw new Exception("Error while read registryentry: " + key + " " + valueName + "; ", e.InnerException);
 
+            }
+            finally
+            {
+                registryKeyPath.Close();
             }
         }
     }

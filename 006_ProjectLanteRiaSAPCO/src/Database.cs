@@ -142,14 +142,20 @@ namespace Project.LanteRia.SAP.CO
 		{
 			// The commit or rollback must run before Close; once the connection is closed the
 			// transaction can no longer be committed.
-			if (this.transactional)
-				if (Commit)
-					this.transaction.Commit();
-				else
-					this.transaction.Rollback();
-			// Reached whether or not the connection was transactional; an exception thrown by
-			// Commit above skips this line.
-			this.connection.Close();
+			try
+			{
+				if (this.transactional)
+					if (Commit)
+						this.transaction.Commit();
+					else
+						this.transaction.Rollback();
+			}
+			finally
+			{
+				// Reached whether or not the connection was transactional, and also when Commit
+				// above throws.
+				this.connection.Close();
+			}
 		}
 
 		/// <summary>
@@ -288,8 +294,8 @@ namespace Project.LanteRia.SAP.CO
 		{
 			// The query must return XML, for example by using FOR XML.
 			PrepareQuery(Query);
-			// The cast throws if the provider hands back a reader that is not an XmlTextReader.
-			XmlTextReader Reader = (XmlTextReader)this.command.ExecuteXmlReader();
+			// Read through the base XmlReader type; the provider's reader is not an XmlTextReader.
+			XmlReader Reader = this.command.ExecuteXmlReader();
 			// ReadXml joins every top-level fragment into one string, so a FOR XML result with no
 			// root element is still returned whole.
 			string XmlText = ReadXml(Reader);
@@ -306,11 +312,9 @@ namespace Project.LanteRia.SAP.CO
 		/// <returns>Returns a XmlTextReader to read the results from.</returns>
 		public XmlTextReader ExecuteXmlTextReaderQuery(string Query)
 		{
-			// The caller must close the returned reader before this object can run another
-			// command.
-			PrepareQuery(Query);
-			// The same cast as in ExecuteXmlQuery, with the same risk of failure.
-			return (XmlTextReader)this.command.ExecuteXmlReader();
+			// The XML is read whole by ExecuteXmlQuery, which closes the provider's reader, and
+			// handed back in an XmlTextReader over its fragments.
+			return new XmlTextReader(ExecuteXmlQuery(Query), XmlNodeType.Element, null);
 		}
 
 		/// <summary>
@@ -398,9 +402,9 @@ namespace Project.LanteRia.SAP.CO
 		/// <returns>Returns a XmlTextReader to read the results from.</returns>
 		public XmlTextReader ExecuteXmlTextReaderProcedure(string ProcedureName)
 		{
-			// The cast can fail when the reader is of another type.
-			PrepareProcedure(ProcedureName);
-			return (XmlTextReader)this.command.ExecuteXmlReader();
+			// The XML is read whole by ExecuteXmlProcedure and handed back in an XmlTextReader
+			// over its fragments.
+			return new XmlTextReader(ExecuteXmlProcedure(ProcedureName), XmlNodeType.Element, null);
 		}
 
 		/// <summary>
@@ -465,11 +469,11 @@ namespace Project.LanteRia.SAP.CO
 				// Loop through every column and store the name and value.
 				for (int n = 0; n < Reader.FieldCount; n++)
 				{
-					// A NULL column makes the typed Get calls below throw; no check for DBNull is
-					// made.
+					// A NULL column is written as an empty value.
 					string FieldText = "";
 
 					// Convert the various types.
+					if (!Reader.IsDBNull(n))
 					switch (Reader.GetDataTypeName(n))
 					{
 							// These cases match the SQL type name exactly as reported by
@@ -558,9 +562,8 @@ namespace Project.LanteRia.SAP.CO
 			if (Text.Substring(StartPos, 1) != "=")
 				return "";
 			++StartPos;
-			// The search starts one character past the value's start, so a value that begins with
-			// ";" is still taken up to the next ";".
-			int EndPos = Text.IndexOf(';', StartPos + 1);
+			// The search starts at the value's start, so an empty value stays empty.
+			int EndPos = Text.IndexOf(';', StartPos);
 			// A key with no ";" after it takes the rest of the string as its value.
 			if (EndPos == -1)
 				Return += Text.Substring(StartPos);
@@ -650,7 +653,7 @@ namespace Project.LanteRia.SAP.CO
 
 			// Loop through the data in parts of the SQL page size (4096).
 			for (long Offset = 0, n = 0; Offset < Length; n += SQLPAGESIZE)
-				Offset += Reader.GetBytes(0, n, Data, (int)n, SQLPAGESIZE);
+				Offset += Reader.GetBytes(0, n, Data, (int)n, (int)Math.Min(SQLPAGESIZE, Length - n));
 			// Convert it to unicode and return it.
 			return System.Text.Encoding.Unicode.GetString(Data, 0, (int)Length);
 		}

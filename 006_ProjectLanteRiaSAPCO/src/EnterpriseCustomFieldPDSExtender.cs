@@ -54,11 +54,12 @@ namespace Project.LanteRia.SAP.CO
 			String sContinueChekeing = "";
 			// Results are built up as raw XML and written into the reply without escaping.
 			String Return = "<CustomFields>";
+			Database data = null;
 			try
 			{
 				// Opens a non-transactional connection, so rows already written stay written if a
 				// later field fails.
-				Database data = new Database(Connect);
+				data = new Database(Connect);
 				// The connection was just opened, so this clears an empty list.
 				data.ParameterClear();
 
@@ -85,7 +86,7 @@ namespace Project.LanteRia.SAP.CO
 				if (projectID.Equals(""))
 				{
 					// Returns an error reply with status 1016 when both the ID and the name are
-					// missing; the connection is not closed on this path.
+					// missing; the connection is closed in the finally block.
 					if (projectName.Equals("")) return this.ReplyError(1016, "ProjectID and ProjectName are missing");
 					sqlstatement = "";
 					// If the name matches more than one project, the first row returned is used.
@@ -111,13 +112,13 @@ namespace Project.LanteRia.SAP.CO
 					doc.LoadXml("<CustomField>" + this.RequestProperty("descendant::*[name(.) = 'CustomField']", nCount) + "</CustomField>");
 					// The XPath searches below run against this loaded fragment.
 					Node = doc.DocumentElement;
-					// A missing element makes this return a success reply with plain text, not an
-					// error reply; fields already written stay written.
-					if (Node.SelectSingleNode("descendant::*[name(.) = 'DestinationID']") != null) destinationUID = Node.SelectSingleNode("descendant::*[name(.) = 'DestinationID']").InnerText; else return this.Reply("DestinationID missing");
+					// A missing element makes this return an error reply with status 1016; fields
+					// already written stay written.
+					if (Node.SelectSingleNode("descendant::*[name(.) = 'DestinationID']") != null) destinationUID = Node.SelectSingleNode("descendant::*[name(.) = 'DestinationID']").InnerText; else return this.ReplyError(1016, "DestinationID missing");
 					// The same rules apply to FieldID.
-					if (Node.SelectSingleNode("descendant::*[name(.) = 'FieldID']") != null) fieldID = Node.SelectSingleNode("descendant::*[name(.) = 'FieldID']").InnerText; else return this.Reply("FieldID missing");
-					// Single quotes are removed from the value before it is stored.
-					if (Node.SelectSingleNode("descendant::*[name(.) = 'Value']") != null) fieldValue = Node.SelectSingleNode("descendant::*[name(.) = 'Value']").InnerText.Replace("'", ""); else return this.Reply("Value missing");
+					if (Node.SelectSingleNode("descendant::*[name(.) = 'FieldID']") != null) fieldID = Node.SelectSingleNode("descendant::*[name(.) = 'FieldID']").InnerText; else return this.ReplyError(1016, "FieldID missing");
+					// The value is stored as it is; it goes to the database as a parameter.
+					if (Node.SelectSingleNode("descendant::*[name(.) = 'Value']") != null) fieldValue = Node.SelectSingleNode("descendant::*[name(.) = 'Value']").InnerText; else return this.ReplyError(1016, "Value missing");
 
 					data.ParameterClear();
 					// Despite the name, this is the task's TASK_ID within the project.
@@ -167,6 +168,13 @@ namespace Project.LanteRia.SAP.CO
 				// The partial result XML is included in the error message, which the writer
 				// escapes.
 				return this.ReplyError(1, sContinueChekeing + " / " + Return + " / " + e.Message);
+			}
+			finally
+			{
+				// Every return and the catch above leave through here; closing again after the
+				// close on success changes nothing.
+				if (data != null)
+					data.CloseConnection();
 			}
 		}
 		/// <summary>

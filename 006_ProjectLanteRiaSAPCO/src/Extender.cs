@@ -410,10 +410,9 @@ namespace Project.LanteRia.SAP.CO
 			XmlNodeList sNodeList = propertyRootNode.SelectNodes(Name);
 			foreach (XmlNode sNode in sNodeList)
 			{
-				// If the attribute is missing, Attributes[...] is null and this line throws
-				// NullReferenceException rather than returning "".
+				// A missing attribute returns "".
 				if (i == Index)
-					return sNode.Attributes[Attribute].Value;
+					return sNode.Attributes[Attribute] == null ? "" : sNode.Attributes[Attribute].Value;
 				i++;
 			}
 			// An Index beyond the number of matches returns "".
@@ -627,8 +626,8 @@ namespace Project.LanteRia.SAP.CO
 		///	<returns>A string with an XML errormessage, formatted to bee an invalid request.</returns>
 		public string ReplyInvalidRequestError()
 		{
-			// If IsRequestError failed before a command was read, command is null and
-			// WriteStartElement in ReplyStart throws.
+			// If IsRequestError failed before a command was read, command is null and the reply
+			// has no command element.
 			return ReplyError(STATUS_INVALID_REQUEST, this.errorMessage);
 		}
 
@@ -673,9 +672,10 @@ namespace Project.LanteRia.SAP.CO
 			// HRESULT is always "0"; errors show up only in STATUS.
 			xmlWriter.WriteElementString("HRESULT", "0");
 			xmlWriter.WriteElementString("STATUS", Status.ToString());
-			// The reply is wrapped in an element named after the request's command, so command
-			// must be set first or this line throws.
-			xmlWriter.WriteStartElement(command);
+			// The reply is wrapped in an element named after the request's command; without a
+			// command (a request error) the reply properties go straight below Reply.
+			if (command != null)
+				xmlWriter.WriteStartElement(command);
 		}
 
 		/// <summary>
@@ -696,7 +696,8 @@ namespace Project.LanteRia.SAP.CO
 		{
 			// The first close ends the command element and the second ends Reply; a reply property
 			// left open would make these two close the wrong elements.
-			xmlWriter.WriteEndElement();
+			if (command != null)
+				xmlWriter.WriteEndElement();
 			xmlWriter.WriteEndElement();
 			// Closing the writer also closes any elements still open.
 			xmlWriter.Close();

@@ -209,9 +209,9 @@ namespace Project.LanteRia.SAP.HR
 
 				// get Values Collection:
 				Hashtable valuesCollection = parser.Values;
-				// The reply is looked up by resource name, so the UID is found only if the reply
-				// carries a <name> matching the name sent; otherwise the result is null.
-				string uid = (string)valuesCollection[resource.Name];
+				// The reply is looked up by resource name; a reply without <name> gives the UID
+				// of its one resource under "".
+				string uid = (string)(valuesCollection[resource.Name] == null ? valuesCollection[""] : valuesCollection[resource.Name]);
 
 				return uid;
 			}

@@ -146,7 +146,7 @@ namespace Project.LanteRia.SAP.HR
 			{
 				XmlNode err = xmlLog.SelectSingleNode("/ProcessHR/Error");
 				err.InnerText = e.ToString() + e.Source.ToString() + e.StackTrace;
-				throw e;
+				throw;
 			}
 			finally
 			{
@@ -182,7 +182,7 @@ namespace Project.LanteRia.SAP.HR
 				if(!File.Exists(xmlLogFilePath))
 					Directory.CreateDirectory(xmlLogFilePath);
 
-				XmlTextWriter textWriter = new XmlTextWriter(xmlLogFilePath+filename,new UTF8Encoding());
+				XmlTextWriter textWriter = new XmlTextWriter(Path.Combine(xmlLogFilePath,filename),new UTF8Encoding());
 				xmlLog.WriteTo(textWriter);
 				textWriter.Close();
 				
@@ -421,6 +421,7 @@ namespace Project.LanteRia.SAP.HR
 				}
 				else
 					forceResourceDelete = false;
+				registrykey.Close();
 			}
 			else
 				forceResourceDelete = false;
@@ -577,13 +578,15 @@ namespace Project.LanteRia.SAP.HR
 					{
 						Project.LanteRia.SAP.HR.Data.HumanResource theResource = (Project.LanteRia.SAP.HR.Data.HumanResource)toUpdate[i];
 						string resUID = theResource.projResourceUID;
+						bool checkedOut = false;
 						try
 						{
-							// The per-resource checkout is released in the finally block even when
-							// completing or updating the data fails.
-							pds.CheckOutResource(resUID);
+							// A failed checkout is logged for this resource alone; the checkout is
+							// released in the finally block even when completing or updating fails.
 							try
 							{
+								pds.CheckOutResource(resUID);
+								checkedOut = true;
 								completeHRData(theResource);
 								pds.UpdateResource(theResource,includeNTAccount);
 
@@ -607,7 +610,8 @@ namespace Project.LanteRia.SAP.HR
 						}
 						finally
 						{
-							pds.CheckInResource(resUID);
+							if (checkedOut)
+								pds.CheckInResource(resUID);
 						}
 					}
 				}
@@ -732,14 +736,20 @@ namespace Project.LanteRia.SAP.HR
 
 				//no resource code values
 				if(resourceCodeValues == null)
+				{
+					pds.CheckInResourceGlobal();
 					return;
+				}
 
 				// Outline values are looked up under the organisation field ID; the returned table
 				// maps code value keys to value text.
 				Hashtable outline = (Hashtable)resourceCodeValues[EROC_ORANGIZATION];
 				//organizational EROC does not exist
 				if(outline == null)
+				{
+					pds.CheckInResourceGlobal();
 					return;
+				}
 
 				try
 				{

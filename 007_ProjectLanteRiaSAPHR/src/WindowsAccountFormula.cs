@@ -105,14 +105,15 @@ namespace Project.LanteRia.SAP.HR
 					resource,
 					null);
 				
-				// Substring throws when the value is shorter than requested, and ToString throws
-				// when the property is null; e.g. first name "Anna" with firstCharacter, separator
-				// "." and last name "Berg" in full, in domain CORP, gives "CORP\A.Berg".
+				// A value shorter than requested is taken whole, and a null value is empty; e.g.
+				// first name "Anna" with firstCharacter, separator "." and last name "Berg" in
+				// full, in domain CORP, gives "CORP\A.Berg".
+				string text = Convert.ToString(result);
 				if(formulaForNameBegin!=null)
 					if(formulaForNameBegin.Equals(WindowsAccountFormula.FORMULA_FIRSTCHAR))
-						resultAccount.Append(result.ToString().Substring(0,1));
+						resultAccount.Append(text.Substring(0,Math.Min(1,text.Length)));
 					else if(formulaForNameBegin.Equals(WindowsAccountFormula.FORMULA_FIRSTTWOCHARS))
-						resultAccount.Append(result.ToString().Substring(0,2));
+						resultAccount.Append(text.Substring(0,Math.Min(2,text.Length)));
 					else if(formulaForNameBegin.Equals(WindowsAccountFormula.FORMULA_ALLCHARS))
 						resultAccount.Append(result);
 					else resultAccount.Append(result);
@@ -130,11 +131,12 @@ namespace Project.LanteRia.SAP.HR
 					null,
 					resource,
 					null);
+				string text = Convert.ToString(result);
 				if(formulaForNameEnd!=null)
 					if(formulaForNameEnd.Equals(WindowsAccountFormula.FORMULA_FIRSTCHAR))
-						resultAccount.Append(result.ToString().Substring(0,1));
+						resultAccount.Append(text.Substring(0,Math.Min(1,text.Length)));
 					else if(formulaForNameEnd.Equals(WindowsAccountFormula.FORMULA_FIRSTTWOCHARS))
-					resultAccount.Append(result.ToString().Substring(0,2));
+					resultAccount.Append(text.Substring(0,Math.Min(2,text.Length)));
 					else if(formulaForNameEnd.Equals(WindowsAccountFormula.FORMULA_ALLCHARS))
 						resultAccount.Append(result);
 					else resultAccount.Append(result);

@@ -230,7 +230,7 @@ namespace SAPConnectorAdmin
 
                 //HR
                 config.SetConfigHRControlSAPIDFieldID(this.D_SAPFieldID.SelectedValue);
-                config.SetConfigFIRessourceSAPIDCustomField(this.D_SAPFieldID.SelectedValue);
+                config.SetConfigFIRessourceSAPIDCustomField(this.D_ResourcenSAPID.SelectedValue);
 
                 //common---------------                
                 config.SetConfigSYSAPSchemaPath(T_SAPSchemaFilePath.Text);              //directory of schema file
@@ -329,7 +329,7 @@ namespace SAPConnectorAdmin
                 config.SetConfigFIUnitFormat(D_Unit.SelectedValue);                                                             // Unit (D|H)
                 config.writeConfigData();                                                               // Write to Config-File
 
-                if (this.D_SAPFieldID.SelectedValue != this.D_ResourcenSAPID.SelectedValue)
+                if (this.D_SAPFieldID.SelectedValue == this.D_ResourcenSAPID.SelectedValue)
                 {
                     TB_Alert.Text = "Configuration saved successfully.";
                 }

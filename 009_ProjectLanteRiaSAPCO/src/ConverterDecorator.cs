@@ -31,13 +31,12 @@ namespace Project.LanteRia.SAP.CO
 		}
 
 		/// <summary>
-		/// Passes to the wrapped converter's Request, not its Result, so both directions run the
-		/// same conversion.
+		/// Passes to the wrapped converter's Result.
 		/// </summary>
 		public override XmlNode Result(System.Xml.XmlNode xSource)
 		{
 			if(converter != null)
-				return converter.Request(xSource);
+				return converter.Result(xSource);
 			else
 				return xSource;
 		}

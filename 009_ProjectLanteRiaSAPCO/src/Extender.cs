@@ -179,8 +179,7 @@ namespace Project.LanteRia.SAP.CO
 			return propertyRootNode.SelectNodes(Name).Count;
 		}
 		/// <summary>
-		/// Throws if the selected node has no attribute with that name, because Attributes[...]
-		/// then returns null.
+		/// Returns "" if the selected node has no attribute with that name.
 		/// </summary>
 		public string RequestProperty(string Name, int Index, string Attribute)
 		{
@@ -191,7 +190,7 @@ namespace Project.LanteRia.SAP.CO
 			foreach(XmlNode node in nodeList)
 			{
 				if( i == Index)
-					return node.Attributes[Attribute].Value;
+					return node.Attributes[Attribute] == null ? "" : node.Attributes[Attribute].Value;
 				i++;
 			}
 			return "";
@@ -357,8 +356,8 @@ namespace Project.LanteRia.SAP.CO
 		}
 		/// <summary>
 		/// HRESULT is always "0"; failures show only in STATUS. The inner element uses the
-		/// request's command name, so this needs a parsed command, because WriteStartElement
-		/// rejects a null or empty name.
+		/// request's command name; without a parsed command (a request error) the reply
+		/// properties go straight below Reply.
 		/// </summary>
 		public void ReplyStart(int Status)
 		{
@@ -368,7 +367,8 @@ namespace Project.LanteRia.SAP.CO
 			xmlWriter.WriteStartElement("Reply");
 			xmlWriter.WriteElementString("HRESULT", "0");
 			xmlWriter.WriteElementString("STATUS", Status.ToString());
-			xmlWriter.WriteStartElement(command);
+			if(command != null)
+				xmlWriter.WriteStartElement(command);
 		}
 
 		public void ReplyStart()
@@ -383,7 +383,8 @@ namespace Project.LanteRia.SAP.CO
 		public string ReplyEnd()
 		{
 			// End command tag
-			xmlWriter.WriteEndElement();
+			if(command != null)
+				xmlWriter.WriteEndElement();
 			// End reply tag
 			xmlWriter.WriteEndElement();
 			xmlWriter.Close();

@@ -137,8 +137,8 @@ namespace Project.LanteRia.SAP.CO
 			}
 			catch(Exception ex)
 			{
-				// xMSP is still null if LoadXml failed, so this log line can itself throw.
-				log.WriteLogEntry ("SAPCOPDSExtender.SAPCOPDSExtender..projectCreateSAP: " + xMSP.OuterXml, System.Diagnostics.EventLogEntryType.Error);
+				// xMSP is still null if LoadXml failed; the request text is logged then.
+				log.WriteLogEntry ("SAPCOPDSExtender.SAPCOPDSExtender..projectCreateSAP: " + (xMSP == null ? sXML : xMSP.OuterXml), System.Diagnostics.EventLogEntryType.Error);
 				return ReplyError(10000, "Error in processing Data " + ex.Message, 10000); 
 			}
 			finally

@@ -85,9 +85,7 @@ namespace Project.LanteRia.SAP.CO
                 log.WriteLogEntry("SAPCOPDSExtender.SAPCreateProjectConverterresult: begin processing result",
                                   EventLogEntryType.Information);
 
-                // This calls base.Request rather than base.Result, so the result travels down the
-                // request path of the chain.
-                xSource = base.Request(xSource);
+                xSource = base.Result(xSource);
 
                 return xSource;
             }

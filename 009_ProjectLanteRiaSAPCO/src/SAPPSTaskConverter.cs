@@ -65,8 +65,7 @@ namespace Project.LanteRia.SAP.CO
 
             log.WriteLogEntry("SAPCOPDSExtender.SAPTaskConverter.result: start converting result tasks",
                 EventLogEntryType.Information);
-            // This calls base.Request, so results also travel down the request path of the chain.
-            xSource = base.Request(xSource);
+            xSource = base.Result(xSource);
 
             return xSource;
         }
@@ -98,7 +97,7 @@ namespace Project.LanteRia.SAP.CO
             }
             catch (Exception e)
             {
-                throw new ApplicationException("SAPTaskConverter.ConvertBeforeNext: Error conversion tasks " + e.Message, e.InnerException);
+                throw new ApplicationException("SAPTaskConverter.ConvertBeforeNext: Error conversion tasks " + e.Message, e);
             }
         }
 
@@ -148,9 +147,7 @@ namespace Project.LanteRia.SAP.CO
             {
                 log.WriteLogEntry("SAPCOPDSExtender.SAPTaskConverter.convertTasks: Error conversion tasks " + e.Message,
                                 EventLogEntryType.Error);
-                // The message text of e is dropped here; only a generic text and e.InnerException
-                // are kept.
-                throw new ApplicationException("SAPTaskConverter.convertTasks: Error conversion tasks ", e.InnerException);
+                throw new ApplicationException("SAPTaskConverter.convertTasks: Error conversion tasks " + e.Message, e);
             }
             return xSource;
         }

@@ -43,7 +43,7 @@ namespace Project.LanteRia.SAP.CO
 		{
 			log.WriteLogEntry("SAPCOPDSExtender." + className + ".result: start converting result tasks",EventLogEntryType.Information);
 			// Just call the next one because there are no MSProject specifics.
-			xSource = base.Request(xSource);
+			xSource = base.Result(xSource);
 			return xSource;
 		}
 
@@ -132,8 +132,7 @@ namespace Project.LanteRia.SAP.CO
 						catch(Exception ex)
 						{
 							log.WriteLogEntry("SAPCOPDSExtender." + className + ".convertTaskHierarchy: Error in build Hierarchy " + ex.Message, EventLogEntryType.Error);
-							// Only ex.InnerException is passed on as the cause, not ex itself.
-							throw new ApplicationException(className + ".convertTaskHierarchy: Error in build Hierarchy " + ex.Message, ex.InnerException);
+							throw new ApplicationException(className + ".convertTaskHierarchy: Error in build Hierarchy " + ex.Message, ex);
 						}
 					}
 					return xSource;
@@ -145,7 +144,7 @@ namespace Project.LanteRia.SAP.CO
 				catch(Exception ex)
 				{
 					log.WriteLogEntry("SAPCOPDSExtender." + className + ".convertTaskHierarchy: Error in build Hierarchy " + ex.Message, EventLogEntryType.Error);
-					throw new ApplicationException(className + ".convertTaskHierarchy: Error in build Hierarchy " + ex.Message, ex.InnerException);
+					throw new ApplicationException(className + ".convertTaskHierarchy: Error in build Hierarchy " + ex.Message, ex);
 				}
 			}
 			else
@@ -206,7 +205,8 @@ namespace Project.LanteRia.SAP.CO
 				// sibling and is skipped.
 				if (node.SelectSingleNode("child::*[name(.) = '"+UPNode+"']") == null)
 				{
-					if (node.SelectSingleNode("child::*[name(.) = '"+LeftNode+"']") == null)
+					if (node.SelectSingleNode("child::*[name(.) = '"+LeftNode+"']") == null
+						|| node.SelectSingleNode("child::*[name(.) = '"+LeftNode+"']").InnerXml.Equals(""))
 					{
 						return node;
 					}

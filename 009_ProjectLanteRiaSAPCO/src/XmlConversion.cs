@@ -220,8 +220,10 @@ namespace Project.LanteRia.SAP.CO
 
         public XmlNodeList  GetFieldsByValue(XmlNodeList xNodes, string sTagName, string sTagValue)
 		{
-			// The first node is read only to get the owner document, so an empty list throws here.
-			// The result holds deep copies, so changing it does not touch the source nodes.
+			// The first node is read only to get the owner document; an empty list is returned as
+			// it is. The result holds deep copies, so changing it does not touch the source nodes.
+			if(xNodes.Count == 0)
+				return xNodes;
 			XmlNode xReturn = xNodes.Item(0).OwnerDocument.CreateNode(XmlNodeType.Element,"Return","");
 
 			foreach(XmlNode xChild in xNodes)
@@ -302,9 +304,9 @@ namespace Project.LanteRia.SAP.CO
 		{
 			try
 			{
-				// This reads the markup and writes it back as text, so any child elements in the
-				// node are flattened into escaped text.
-				string tempValue = xNode.InnerXml.Replace(sOldValue, sNewValue);
+				// The value is read and written back as text, so an escaped character such as
+				// "&" is replaced and stored once.
+				string tempValue = xNode.InnerText.Replace(sOldValue, sNewValue);
 				xNode.InnerText = tempValue;
 				
 				return xNode;

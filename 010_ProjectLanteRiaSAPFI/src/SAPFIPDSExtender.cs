@@ -110,8 +110,15 @@ namespace Project.LanteRia.SAP.FI
 				}
 
 				Database Data = new Database(Connect);
-				string Value = GetEnterpriseTaskFieldValue(ref Data, ProjID,TaskUID,FieldID);
-				Data.CloseConnection();
+				string Value;
+				try
+				{
+					Value = GetEnterpriseTaskFieldValue(ref Data, ProjID,TaskUID,FieldID);
+				}
+				finally
+				{
+					Data.CloseConnection();
+				}
 
 				return Reply(string.Format	("<ProjID>{0}</ProjID><TaskUID>{1}</TaskUID><FieldID>{2}</FieldID><Value>{3}</Value>", 
 											ProjID.ToString(), 
@@ -352,10 +359,10 @@ namespace Project.LanteRia.SAP.FI
 						{
 							foreach(string DateLine in DateLines)
 							{
-								// Built by string concatenation. An SAP ID or day containing a
-								// quote would break the filter expression. The Day text must match
-								// the form DataRow.ToString produced when DateLines was filled.
-								Rows = Actuals.Select("SAPID='" + SAPCoNumber + "' AND ResourceEUID='" + Res.Key.ToString() + "' AND Day='" + DateLine + "'");
+								// Built by string concatenation; a quote in the SAP ID is doubled as the
+								// filter syntax asks. The Day text must match the form DataRow.ToString
+								// produced when DateLines was filled.
+								Rows = Actuals.Select("SAPID='" + SAPCoNumber.Replace("'", "''") + "' AND ResourceEUID='" + Res.Key.ToString() + "' AND Day='" + DateLine + "'");
 								if ((Rows != null) && (Rows.Length > 0))
 								{
 									Sum = 0;
@@ -389,6 +396,7 @@ namespace Project.LanteRia.SAP.FI
 					// reply is still returned.
 					if ((NodeRoot != string.Empty) & (SQLCmd != string.Empty))
 					{
+						StreamWriter XslStream = null;
 						try
 						{
 							XmlDocument Xml = new XmlDocument();
@@ -396,7 +404,7 @@ namespace Project.LanteRia.SAP.FI
 
 							XslTransform XSL = new XslTransform();
 							// Overwrites any existing output file rather than appending.
-							StreamWriter XslStream = new StreamWriter(SQLCmd, false);
+							XslStream = new StreamWriter(SQLCmd, false);
 
 							XSL.Load(NodeRoot);
 							XSL.Transform((IXPathNavigable)Xml, null, (TextWriter)XslStream, null);
@@ -407,6 +415,8 @@ namespace Project.LanteRia.SAP.FI
 						}
 						catch(Exception e)
 						{
+							if (XslStream != null)
+								XslStream.Close();
 							EventLog.WriteLogEntry("SAPFIPDSExtender: Error while transfering xml output to flat file: " + e.Message, EventLogEntryType.Warning);
 						}
 					}

@@ -30,7 +30,7 @@ namespace ProjectServerStandIn
 				long uid = Store.NextID("MSP_RESOURCES", "RES_EUID", "");
 				Store.Execute("INSERT INTO MSP_RESOURCES (RES_EUID, RES_NAME, RES_EMAIL, RES_NT_ACCOUNT, RES_STD_RATE, RES_OVT_RATE, RES_IS_GENERIC) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
 					uid, Text(res, "Name"), Text(res, "EmailAddress"), Text(res, "NTAccount"), Text(res, "StandardRate"), Text(res, "OvertimeRate"), Text(res, "IsGeneric") == "1" ? 1 : 0);
-				s.Append("<Resource><ResourceUID>" + uid + "</ResourceUID><Name>" + E(Text(res, "Name")) + "</Name></Resource>");
+				s.Append("<Resource><ResourceUID>" + uid + "</ResourceUID></Resource>");
 			}
 			return Ok(s.Append("</Resources>").ToString());
 		}

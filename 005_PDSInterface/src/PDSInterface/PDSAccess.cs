@@ -106,7 +106,7 @@ namespace PDSInterface
 			{
 				templateNames += "<TemplateName>";
 				templateNames += "<UID>" + resultNodes.Item(i).ChildNodes.Item(0).InnerText + "</UID>";
-				templateNames += "<Name>" + resultNodes.Item(i).ChildNodes.Item(1).InnerText + "</Name>";
+				templateNames += "<Name>" + System.Security.SecurityElement.Escape(resultNodes.Item(i).ChildNodes.Item(1).InnerText) + "</Name>";
 				templateNames += "<K" + resultNodes.Item(i).ChildNodes.Item(0).InnerText + "/>";
 				templateNames += "</TemplateName>";
 			}
@@ -143,11 +143,11 @@ namespace PDSInterface
 				resources += "<UID>" + resultNodes.Item(i).ChildNodes.Item(0).InnerText + "</UID>";
 				if (resultNodes.Item(i).ChildNodes.Item(4).InnerText == "1")
 				{
-					resources += "<Name>" + resultNodes.Item(i).ChildNodes.Item(1).InnerText +" (Generic)</Name>";
+					resources += "<Name>" + System.Security.SecurityElement.Escape(resultNodes.Item(i).ChildNodes.Item(1).InnerText) +" (Generic)</Name>";
 				}
 				else
 				{
-					resources += "<Name>"+ resultNodes.Item(i).ChildNodes.Item(1).InnerText +"</Name>";
+					resources += "<Name>"+ System.Security.SecurityElement.Escape(resultNodes.Item(i).ChildNodes.Item(1).InnerText) +"</Name>";
 				}
 				resources += "<K"+ resultNodes.Item(i).ChildNodes.Item(0).InnerText +"/>";
 				resources += "</Resource>";
@@ -185,7 +185,7 @@ namespace PDSInterface
 			{
 				codeNames += "<OutlineCodeName>";
 				codeNames += "<UID>" + resultNodes.Item(i).ChildNodes.Item(0).InnerText + "</UID>";
-				codeNames += "<Name>" + resultNodes.Item(i).ChildNodes.Item(1).InnerText +"</Name>";
+				codeNames += "<Name>" + System.Security.SecurityElement.Escape(resultNodes.Item(i).ChildNodes.Item(1).InnerText) +"</Name>";
 				codeNames += "<K"+ resultNodes.Item(i).ChildNodes.Item(0).InnerText +"/>";
 				codeNames += "</OutlineCodeName>";
 			}
@@ -253,11 +253,11 @@ namespace PDSInterface
 				valueList += "<UID>" + childDO.ChildNodes.Item(0).InnerText + "</UID>";
 				if (outerName != "")
 				{
-					valueList += "<Name>" + outerName + masks[level] + childDO.ChildNodes.Item(2).InnerText + "</Name>";
+					valueList += "<Name>" + System.Security.SecurityElement.Escape(outerName + masks[level] + childDO.ChildNodes.Item(2).InnerText) + "</Name>";
 				}
 				else
 				{
-					valueList += "<Name>" + childDO.ChildNodes.Item(2).InnerText + "</Name>";
+					valueList += "<Name>" + System.Security.SecurityElement.Escape(childDO.ChildNodes.Item(2).InnerText) + "</Name>";
 				}
 				valueList += "<K" + childDO.ChildNodes.Item(0).InnerText + "/>";
 				valueList += "</OutlineCodeValue>";

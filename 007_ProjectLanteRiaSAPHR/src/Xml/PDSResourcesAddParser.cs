@@ -132,10 +132,9 @@ namespace Project.LanteRia.SAP.HR.Xml
 								if ( values == null ) 
 									throw new FormatException("<resource> node not opened...");
 
-								// The name is the key, so a <resource> without <name>, as in the
-								// sample reply, adds a null key and Hashtable throws. Duplicate
-								// names throw as well.
-								values.Add(currentResourceName,currentResourceUID);
+								// The name is the key; a <resource> without <name>, as in the
+								// sample reply, is kept under "". Duplicate names throw.
+								values.Add(currentResourceName == null ? "" : currentResourceName,currentResourceUID);
 								// Cleared so the next <resource> passes the once-per-resource
 								// checks.
 								currentResourceUID = null;

@@ -307,6 +307,8 @@ namespace InfoPath.Samples
             System.Runtime.InteropServices.Marshal.Release(System.Runtime.InteropServices.Marshal.GetIUnknownForObject(m_pUnkSite));
 
         m_pUnkSite = pUnkSite;
+        if (pUnkSite == null)
+            return;
 
         object ptr1, ptr2;
         IServiceProvider sp = (IServiceProvider)pUnkSite;
@@ -330,8 +332,9 @@ namespace InfoPath.Samples
     {
       if (m_pUnkSite != null) 
       {
-        System.Runtime.InteropServices.Marshal.QueryInterface(System.Runtime.InteropServices.Marshal.GetIUnknownForObject(m_pUnkSite), ref iid, out ppvSite);
-        System.Runtime.InteropServices.Marshal.AddRef(ppvSite);
+        IntPtr pUnk = System.Runtime.InteropServices.Marshal.GetIUnknownForObject(m_pUnkSite);
+        System.Runtime.InteropServices.Marshal.QueryInterface(pUnk, ref iid, out ppvSite);
+        System.Runtime.InteropServices.Marshal.Release(pUnk);
       } 
       else 
       {

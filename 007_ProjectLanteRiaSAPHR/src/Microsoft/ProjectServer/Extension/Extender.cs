@@ -371,9 +371,8 @@ namespace Microsoft.ProjectServer.Extension
 			{
 				if( count == Index )
 				{
-					// Throws if the node lacks the named attribute, unlike the empty-string result
-					// for a missing node.
-					return xmlNode.Attributes[Attribute].Value;
+					// A missing attribute returns "", as a missing node does.
+					return xmlNode.Attributes[Attribute] == null ? "" : xmlNode.Attributes[Attribute].Value;
 				}
 
 				count++;
@@ -722,9 +721,10 @@ namespace Microsoft.ProjectServer.Extension
 			xmlWriter.WriteStartElement("Reply");
 			xmlWriter.WriteElementString("HRESULT", "0");
 			xmlWriter.WriteElementString("STATUS", Status.ToString());
-			// Needs command from IsRequestError; with command still null the writer cannot create
-			// the element.
-			xmlWriter.WriteStartElement(command);
+			// The command from IsRequestError; without one (a request error) the reply properties
+			// go straight below Reply.
+			if (command != null)
+				xmlWriter.WriteStartElement(command);
 		}
 
 		public void ReplyStart()
@@ -734,7 +734,8 @@ namespace Microsoft.ProjectServer.Extension
 
 		public string ReplyEnd()
 		{
-			xmlWriter.WriteEndElement();
+			if (command != null)
+				xmlWriter.WriteEndElement();
 			xmlWriter.WriteEndElement();
 			xmlWriter.Close();
 			writer.Close();
