@@ -32,10 +32,12 @@ namespace ProjectLanteRiaSAP.Tests
 		}
 
 		[Theory]
-		[InlineData("firstCharacter", "full", "CORP", "CORP\\A.Berg")]
-		[InlineData("firstTwoCharacters", "firstCharacter", "CORP", "CORP\\An.B")]
-		[InlineData(null, "other", null, "\\Anna.Berg")]
-		public void AccountAppliesEachPartsFunction(string begin, string end, string domain, string expected)
+		[InlineData("firstCharacter", "full", "CORP", "Anna", "Berg", "CORP\\A.Berg")]
+		[InlineData("firstTwoCharacters", "firstCharacter", "CORP", "Anna", "Berg", "CORP\\An.B")]
+		[InlineData(null, "other", null, "Anna", "Berg", "\\Anna.Berg")]
+		// Parts shorter than the function asks for are taken as they are.
+		[InlineData("firstTwoCharacters", "firstCharacter", null, "A", "", "\\A.")]
+		public void AccountAppliesEachPartsFunction(string begin, string end, string domain, string first, string last, string expected)
 		{
 			WindowsAccountFormula f = new WindowsAccountFormula();
 			f.NameBegin = "EmployeeFirstname";
@@ -44,21 +46,10 @@ namespace ProjectLanteRiaSAP.Tests
 			f.NameEnd = "EmployeeLastname";
 			f.FormulaForNameEnd = end;
 			f.Domain = domain;
-			Assert.Equal(expected, f.getNTAccount(Anna()));
-		}
-
-		[Fact]
-		public void AccountTakesShortOrMissingPartsAsTheyAre()
-		{
-			WindowsAccountFormula f = new WindowsAccountFormula();
-			f.NameBegin = "EmployeeFirstname";
-			f.FormulaForNameBegin = "firstTwoCharacters";
-			f.NameEnd = "EmployeeLastname";
-			f.FormulaForNameEnd = "firstCharacter";
 			HumanResource r = Anna();
-			r.EmployeeFirstname = "A";
-			r.EmployeeLastname = "";
-			Assert.Equal("\\A", f.getNTAccount(r));
+			r.EmployeeFirstname = first;
+			r.EmployeeLastname = last;
+			Assert.Equal(expected, f.getNTAccount(r));
 		}
 
 		[Fact]

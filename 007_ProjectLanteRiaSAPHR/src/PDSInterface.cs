@@ -211,7 +211,7 @@ namespace Project.LanteRia.SAP.HR
 				Hashtable valuesCollection = parser.Values;
 				// The reply is looked up by resource name; a reply without <name> gives the UID
 				// of its one resource under "".
-				string uid = (string)(valuesCollection[resource.Name] == null ? valuesCollection[""] : valuesCollection[resource.Name]);
+				string uid = (string)(valuesCollection[resource.Name] ?? valuesCollection[""]);
 
 				return uid;
 			}
