@@ -25,7 +25,7 @@ namespace ProjectLanteRiaSAP.Tests
 			int port = StandIn.FreePort();
 			url = "http://127.0.0.1:" + port + "/Admin_SAP_Connector.aspx";
 			ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WebHost.exe") + "\" \"" +
-				Path.Combine(TestEnv.Root, "008_SAPConnectorAdmin") + "\" " + port);
+				Path.Combine(TestEnv.Root, "SAPConnectorAdmin") + "\" " + port);
 			start.UseShellExecute = false;
 			start.EnvironmentVariables["MONO_IOMAP"] = "all";
 			host = Process.Start(start);

@@ -29,7 +29,7 @@ namespace ProjectLanteRiaSAP.Tests
 		/// <summary>Copies the shipped settings over the private copy and registers it.</summary>
 		public static void ResetSettings()
 		{
-			File.Copy(Path.Combine(Root, "001_ProjectLanteRiaSAP/config/SAPConnector.xml"), SettingsFile, true);
+			File.Copy(Path.Combine(Root, "ProjectLanteRiaSAP/config/SAPConnector.xml"), SettingsFile, true);
 			Register(SettingsFile);
 		}
 

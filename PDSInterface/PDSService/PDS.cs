@@ -1,4 +1,5 @@
 namespace PDSInterface.PDSService {
+    using System;
     using System.Diagnostics;
     using System.Web.Services;
     using System.ComponentModel;
