@@ -524,8 +524,8 @@ namespace Project.LanteRia.SAP.CO
 			foreach(XmlNode Child in root.ChildNodes)
 			{
 				// Child.Name is already a string, so ToString changes nothing.
-				string name = Child.Name.ToString();
-				string value = Child.InnerText.ToString();
+				string name = Child.Name;
+				string value = Child.InnerText;
 				switch (name)
 				{
 					case "UserName": this.sUserName = value; break;

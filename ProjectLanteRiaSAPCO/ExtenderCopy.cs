@@ -275,8 +275,8 @@ namespace Project.LanteRia.SAP.CO
 			XmlElement elem = doc.DocumentElement;
 
 			foreach( XmlNode node in elem.ChildNodes ) {
-				string Name = node.Name.ToString();
-				string Value = node.InnerText.ToString();
+				string Name = node.Name;
+				string Value = node.InnerText;
 				switch(string.Intern(Name)){
 					case "UserName":
 						sUserName = Value;
@@ -407,13 +407,13 @@ namespace Project.LanteRia.SAP.CO
 
 		public string Reply(string Text)
 		{
-			ReplyStart(0);
+			ReplyStart(STATUS_OK);
 			ReplyText(Text);
 			return ReplyEnd();
 		}
 		public string Reply()
 		{
-			ReplyStart(0);
+			ReplyStart(STATUS_OK);
 			return ReplyEnd();
 		}
 	}

@@ -535,8 +535,8 @@ namespace Microsoft.ProjectServer.Extension
 
             foreach (XmlNode xn in PDSInfoEx.ChildNodes)
             {
-                String xname = xn.Name.ToString();
-                String xText = xn.InnerText.ToString();
+                String xname = xn.Name;
+                String xText = xn.InnerText;
 
                 switch (xname)
                 {
@@ -729,7 +729,7 @@ namespace Microsoft.ProjectServer.Extension
 
 		public void ReplyStart()
 		{
-			ReplyStart(0);
+			ReplyStart(STATUS_OK);
 		}
 
 		public string ReplyEnd()
@@ -760,14 +760,14 @@ namespace Microsoft.ProjectServer.Extension
 
 		public string Reply(string Text)
 		{
-			ReplyStart(0);
+			ReplyStart(STATUS_OK);
 			ReplyText(Text);
 			return ReplyEnd();
 		}
 
 		public string Reply()
 		{
-			ReplyStart(0);
+			ReplyStart(STATUS_OK);
 			return ReplyEnd();
 		}
 	}
