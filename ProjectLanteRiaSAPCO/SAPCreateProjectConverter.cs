@@ -181,28 +181,28 @@ namespace Project.LanteRia.SAP.CO
         /// <returns>xml data with madatory fields</returns>
         private XmlNode AddMandatoryFields(XmlNode xNode)
         {
-            XmlNode xCreateProject = null;
+            XmlNode xField = null;
 
             //Get Project node
-            XmlNode xNodeNew = xNode.SelectSingleNode("descendant::" + config.GetMSPProjectCreateTagName() +
+            XmlNode xProject = xNode.SelectSingleNode("descendant::" + config.GetMSPProjectCreateTagName() +
                                                          "/" + config.GetMSPProjectTagName());
             //Add Project Node if not included
-            if (xNodeNew == null)
+            if (xProject == null)
             {
                 // If no converter has produced a Project, an empty one is created so that the
                 // start date and name can still be added.
-                xNodeNew = xNode.OwnerDocument.CreateNode(
+                xProject = xNode.OwnerDocument.CreateNode(
                             XmlNodeType.Element, config.GetMSPProjectTagName(), config.GetMSPNamespaceURI());
 
                 xNode.SelectSingleNode("descendant::" + config.GetMSPProjectCreateTagName())
-                    .AppendChild(xNodeNew);
+                    .AppendChild(xProject);
             }
 
             //Add Startdate
-            if (xNodeNew.SelectSingleNode("child::StartDate") == null ||
-                 xNodeNew.SelectSingleNode("child::StartDate").InnerXml.Equals(""))
+            if (xProject.SelectSingleNode("child::StartDate") == null ||
+                 xProject.SelectSingleNode("child::StartDate").InnerXml.Equals(""))
             {
-                xCreateProject = xNodeNew.OwnerDocument.CreateNode(
+                xField = xProject.OwnerDocument.CreateNode(
                     XmlNodeType.Element, "StartDate", "");
                 // The start date has the form yyyyMMdd built from local time; for example, 5 March
                 // 2024 becomes 20240305.
@@ -215,28 +215,28 @@ namespace Project.LanteRia.SAP.CO
                     startdate += "0";
                 startdate += "" + DateTime.Now.Day;
 
-                xCreateProject.InnerXml = startdate;
-                xNodeNew.AppendChild(xCreateProject);
+                xField.InnerXml = startdate;
+                xProject.AppendChild(xField);
             }
 
             //Add Projectname
-            if (xNodeNew.SelectSingleNode("child::" + config.GetMSPProjectNameTagName()) == null ||
-                xNodeNew.SelectSingleNode("child::" + config.GetMSPProjectNameTagName()).InnerXml.Equals(""))
+            if (xProject.SelectSingleNode("child::" + config.GetMSPProjectNameTagName()) == null ||
+                xProject.SelectSingleNode("child::" + config.GetMSPProjectNameTagName()).InnerXml.Equals(""))
             {
-                xCreateProject = xNodeNew.OwnerDocument.CreateNode(
+                xField = xProject.OwnerDocument.CreateNode(
                         XmlNodeType.Element, config.GetMSPProjectNameTagName(), "");
 
                 //Add Projectname 
-                xCreateProject.InnerXml = "Project" + DateTime.Now.Year + ""
+                xField.InnerXml = "Project" + DateTime.Now.Year + ""
                                        + DateTime.Now.Month + "" + DateTime.Now.Day;
                 //Create unique Projectname
-                xCreateProject.InnerXml = xCreateProject.InnerXml + ""
+                xField.InnerXml = xField.InnerXml + ""
                                        + DateTime.Now.Hour + "" + DateTime.Now.Minute + "" + DateTime.Now.Second + "" + DateTime.Now.Millisecond;
                 // The post value from the reformat rule of the SAP project-name field is appended
                 // as a suffix; if that rule is missing, a NullReferenceException is thrown.
                 XmlNode xRef = config.GetConfigConversionInformationOfField(config.GetMSPProjectTagName(), config.GetSAPProjectNameTagName());
-                xCreateProject.InnerXml += xRef.SelectSingleNode("child::" + config.GetConfigReformatTagName() + "/" + config.GetConfigPostValueTagName()).InnerXml;
-                xNodeNew.AppendChild(xCreateProject);
+                xField.InnerXml += xRef.SelectSingleNode("child::" + config.GetConfigReformatTagName() + "/" + config.GetConfigPostValueTagName()).InnerXml;
+                xProject.AppendChild(xField);
             }
             return xNode;
         }
@@ -252,9 +252,9 @@ namespace Project.LanteRia.SAP.CO
             {
                 // Each configured SAP structure tag is removed so that only MS Project elements
                 // are left in the request.
-                string [] xARR = config.GetSAPStructureElements();
-                foreach (string xKey in xARR)
-                    xNode=xConv.DeleteNodeFromDocument(xNode, xKey);
+                string [] structureElements = config.GetSAPStructureElements();
+                foreach (string sTagName in structureElements)
+                    xNode=xConv.DeleteNodeFromDocument(xNode, sTagName);
                 return xNode;
             }
             catch (ApplicationException e)
@@ -284,24 +284,24 @@ namespace Project.LanteRia.SAP.CO
                 if (xNode.SelectSingleNode("descendant::*[name(.) = '" + config.GetMSPProjectTagName() + "']").SelectSingleNode("child::*[name(.) = '" + config.GetMSPProjectNameTagName() + "']") != null)
                 {
 
-                    string xProjectName = xNode.SelectSingleNode("descendant::*[name(.) = '" + config.GetMSPProjectTagName() + "']").SelectSingleNode("child::*[name(.) = '" + config.GetMSPProjectNameTagName() + "']").InnerXml;
+                    string sProjectName = xNode.SelectSingleNode("descendant::*[name(.) = '" + config.GetMSPProjectTagName() + "']").SelectSingleNode("child::*[name(.) = '" + config.GetMSPProjectNameTagName() + "']").InnerXml;
 
-                    XmlNode xnew = xConv.CreateMSPCustomFieldValueUpdateNode(config.GetMSPCustomFieldRequestTagName(),
-                        config.GetMSPNamespaceURI(), xProjectName, xNode,
+                    XmlNode xCustomFieldUpdate = xConv.CreateMSPCustomFieldValueUpdateNode(config.GetMSPCustomFieldRequestTagName(),
+                        config.GetMSPNamespaceURI(), sProjectName, xNode,
                         config.GetMSPProjectNameTagName(), config.GetMSPCustomFieldsTagName());
 
                     //Set new CustomFields in the 
-                    XmlNodeList xkn = xNode.SelectNodes("descendant::*[name(.) = '"
+                    XmlNodeList xCustomFields = xNode.SelectNodes("descendant::*[name(.) = '"
                                     + config.GetMSPCustomFieldTagName() + "']");
                     // Moving each CustomField with AppendChild takes it out of its old place, so
                     // the fields end up only in the update request.
-                    foreach (XmlNode xCF in xkn)
-                        xnew.SelectSingleNode("child::*[name(.) = '" + config.GetMSPCustomFieldsTagName()
+                    foreach (XmlNode xCF in xCustomFields)
+                        xCustomFieldUpdate.SelectSingleNode("child::*[name(.) = '" + config.GetMSPCustomFieldsTagName()
                                             + "']").AppendChild(xCF);
 
                     // The custom-field update request is added to the root as a sibling of
                     // ProjectCreate.
-                    xNode.AppendChild(xnew);
+                    xNode.AppendChild(xCustomFieldUpdate);
 
                     return xNode;
                 }

@@ -111,7 +111,7 @@ namespace Project.LanteRia.SAP.CO
             // If the tasks element is missing, xTasks is null and a NullReferenceException is
             // thrown outside the try block.
             XmlNode xTasks = xSource.SelectSingleNode("descendant::*[name(.) = '" + config.GetSAPTasksTagName() + "']");
-            XmlNodeList xTask =
+            XmlNodeList xTaskList =
                 xTasks.SelectNodes("descendant::*[name(.) = '" + config.GetSAPTaskTagName() + "']");
 
             XmlNode xConvertedTask;
@@ -120,7 +120,7 @@ namespace Project.LanteRia.SAP.CO
 
             try
             {
-                foreach (XmlNode xOneTask in xTask)
+                foreach (XmlNode xOneTask in xTaskList)
                 {
                     log.WriteLogEntry("SAPCOPDSExtender.SAPTaskConverter.convertTasks: tasks converion " + xOneTask.OuterXml,
                                     EventLogEntryType.Information);
@@ -276,28 +276,28 @@ namespace Project.LanteRia.SAP.CO
         /// </summary>
         private XmlNode addStandardHierarchy(XmlNode xNode)
         {
-            int tmp = 1;
+            int taskNumber = 1;
             XmlNodeList xNodeList;
             xNodeList = xNode.SelectNodes("descendant::*[name(.) = '" + config.GetSAPTaskTagName() + "']");
-            XmlNode task;
+            XmlNode xWBS;
             XmlNode xOutlineLevel;
             XmlNode xId;
 
             foreach (XmlNode xTask in xNodeList)
             {
-                task = xTask.OwnerDocument.CreateNode(XmlNodeType.Element, "WBS",
+                xWBS = xTask.OwnerDocument.CreateNode(XmlNodeType.Element, "WBS",
                                                               config.GetMSPNamespaceURI());
                 xOutlineLevel = xTask.OwnerDocument.CreateNode(XmlNodeType.Element, "OutlineLevel",
                                                               config.GetMSPNamespaceURI());
                 xId = xTask.OwnerDocument.CreateNode(XmlNodeType.Element, "ID",
                                                               config.GetMSPNamespaceURI());
-                task.InnerXml = ""+tmp;
+                xWBS.InnerXml = ""+taskNumber;
                 xOutlineLevel.InnerXml = "1";
-                xId.InnerXml = ""+tmp;
-                xTask.AppendChild(task);
+                xId.InnerXml = ""+taskNumber;
+                xTask.AppendChild(xWBS);
                 xTask.AppendChild(xOutlineLevel);
                 xTask.AppendChild(xId);
-                tmp++;
+                taskNumber++;
             }
             return xNode;
         }

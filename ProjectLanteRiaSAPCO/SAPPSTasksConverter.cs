@@ -25,14 +25,14 @@ namespace Project.LanteRia.SAP.CO
 		public override XmlNode Request(XmlNode xSource)
 		{
 			log.WriteLogEntry("SAPCOPDSExtender." + className + ".request: start converting request tasks ",EventLogEntryType.Information);
-			XmlNode xConv_1;
-			xConv_1 = ConvertBeforeNext(xSource);
+			XmlNode xConverted;
+			xConverted = ConvertBeforeNext(xSource);
 			// Call the next one
-			xConv_1 = base.Request(xConv_1);
+			xConverted = base.Request(xConverted);
 			// convert returned document
-			xConv_1 = ConvertAfterNext(xConv_1);
+			xConverted = ConvertAfterNext(xConverted);
 			log.WriteLogEntry("SAPCOPDSExtender." + className + ".request: finished converting request tasks ",EventLogEntryType.Information);
-			return xConv_1;
+			return xConverted;
 		}
 
 		/// <summary>
@@ -366,10 +366,10 @@ namespace Project.LanteRia.SAP.CO
 				XmlNode xTasks = xSource.SelectSingleNode("descendant::*[name(.) = '"+config.GetMSPTasksTagName()+"']");
 				// The "1" is passed as the sort direction argument, which the summary describes as
 				// ascending.
-				XmlNode sortedResources = xConv.SortTasksByTagContent(xTasks,config.GetMSPTaskIDTagName(),""+1);
+				XmlNode sortedTasks = xConv.SortTasksByTagContent(xTasks,config.GetMSPTaskIDTagName(),""+1);
 				// The Tasks element is looked up again here only to reach its parent, where the
 				// sorted copy replaces the original.
-				xSource.SelectSingleNode("descendant::*[name(.) = '"+config.GetMSPTasksTagName()+"']").ParentNode.ReplaceChild(sortedResources, xTasks);
+				xSource.SelectSingleNode("descendant::*[name(.) = '"+config.GetMSPTasksTagName()+"']").ParentNode.ReplaceChild(sortedTasks, xTasks);
 				return xSource;
 			}
 			catch(ApplicationException appex)

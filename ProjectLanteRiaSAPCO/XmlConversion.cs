@@ -279,7 +279,7 @@ namespace Project.LanteRia.SAP.CO
 					if(xAnker ==null)
 					 xdoc.PrependChild(xNext);
 					else
-					 xdoc.InsertAfter(xNext, (XmlNode)xAnker);
+					 xdoc.InsertAfter(xNext, xAnker);
 		
 					xAnker = xNext;
 				}
@@ -306,8 +306,7 @@ namespace Project.LanteRia.SAP.CO
 			{
 				// The value is read and written back as text, so an escaped character such as
 				// "&" is replaced and stored once.
-				string tempValue = xNode.InnerText.Replace(sOldValue, sNewValue);
-				xNode.InnerText = tempValue;
+				xNode.InnerText = xNode.InnerText.Replace(sOldValue, sNewValue);
 				
 				return xNode;
 			}
