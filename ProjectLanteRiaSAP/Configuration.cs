@@ -44,7 +44,7 @@ namespace Project.LanteRia.SAP
 
         private const string ConfigLoggingHRNameTagName = "HRName";
 
-        private const string ConfigLoggomgNamesTagName = "LoggingNames";
+        private const string ConfigLoggingNamesTagName = "LoggingNames";
 
         private const string ConfigLoggingTagName = "Logging";
 
@@ -530,14 +530,14 @@ namespace Project.LanteRia.SAP
         public string[] GetSAPStructureElements()
         {
             // Collects the text of every Convert element below COModul, in document order.
-            XmlNodeList rootTagNamesOfStrucutureFields = configCO.SelectNodes("descendant::*[name(.) = 'Convert']");
+            XmlNodeList rootTagNamesOfStructureFields = configCO.SelectNodes("descendant::*[name(.) = 'Convert']");
             // Two extra slots at the end hold fixed SAP structure names. Example: with 3 Convert
             // elements the array has length 5. Slots 0 to 2 come from the file, slot 3 is
             // WBS_HIERARCHY_DATA and slot 4 is ProjectCreateSAP. With no Convert elements the
             // array holds just the two fixed names.
-            string[] structureConstFields = new string[rootTagNamesOfStrucutureFields.Count + 2];
+            string[] structureConstFields = new string[rootTagNamesOfStructureFields.Count + 2];
             int arrayCount = 0;
-            foreach (XmlNode tagName in rootTagNamesOfStrucutureFields )
+            foreach (XmlNode tagName in rootTagNamesOfStructureFields )
             {
                 structureConstFields[arrayCount] = tagName.InnerXml;
                 arrayCount += 1;
@@ -592,14 +592,12 @@ namespace Project.LanteRia.SAP
                 SelectNodes("descendant::*[name(.) = 'TagName']");
 
             Hashtable result = new Hashtable();
-            int count = 0;
             //put SAP tag names in an array
             foreach (XmlNode child in childNodes)
             {
                 // Hashtable.Add throws ArgumentException if the same TagName appears twice in the
                 // list.
                 result.Add(child.InnerXml, child.InnerXml);
-                count++;
             }
 
             return result;
@@ -623,7 +621,6 @@ namespace Project.LanteRia.SAP
                 SelectNodes("descendant::*[name(.) = 'TagName']");
 
             Hashtable result = new Hashtable();
-            int count = 0;
             //put SAP tag names in an array
             foreach (XmlNode child in childNodes)
             {
@@ -633,7 +630,6 @@ namespace Project.LanteRia.SAP
                 string sapFieldName = PSCOFieldMapping(child.InnerXml);
                 if (sapFieldName.Length > 0)
                     result.Add(sapFieldName, child.InnerXml);
-                count++;
             }
 
             return result;
@@ -658,13 +654,11 @@ namespace Project.LanteRia.SAP
                 SelectNodes("descendant::*[name(.) = 'TagName']");
 
             Hashtable result = new Hashtable();
-            int count = 0;
             //put SAP tag names in an array
             foreach (XmlNode child in childNodes)
             {
                 // A TagName listed twice makes Add throw ArgumentException.
                 result.Add(child.InnerXml, child.InnerXml);
-                count++;
             }
 
             return result;
@@ -876,26 +870,26 @@ namespace Project.LanteRia.SAP
         public void SetConfigCOTaskCustomField(string sValue, string sTagName, string sFieldType)
         {
 
-            XmlNode condigCOTask = configCO.SelectSingleNode("descendant::Tasks/Task/TagConversion/Tag[TagName = '" + sTagName + "']");
-            if (condigCOTask != null)
+            XmlNode configCOTask = configCO.SelectSingleNode("descendant::Tasks/Task/TagConversion/Tag[TagName = '" + sTagName + "']");
+            if (configCOTask != null)
             {
-                if (condigCOTask.SelectSingleNode("child::CustomField") != null)
+                if (configCOTask.SelectSingleNode("child::CustomField") != null)
                 {
-                    condigCOTask.SelectSingleNode("child::CustomField/FieldID").InnerXml = sValue;
-                    condigCOTask.SelectSingleNode("child::CustomField/FieldType").InnerXml = sFieldType;
+                    configCOTask.SelectSingleNode("child::CustomField/FieldID").InnerXml = sValue;
+                    configCOTask.SelectSingleNode("child::CustomField/FieldType").InnerXml = sFieldType;
                 }
                 else
                 {
-                    XmlNode customField = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, "CustomField", "");
-                    XmlNode fieldID = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldIDTagName, "");
-                    XmlNode fieldType = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldTypeTagName, "");
+                    XmlNode customField = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, "CustomField", "");
+                    XmlNode fieldID = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldIDTagName, "");
+                    XmlNode fieldType = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldTypeTagName, "");
 
                     fieldID.InnerXml = sValue;
                     fieldType.InnerXml = sFieldType;
 
                     customField.AppendChild(fieldID);
                     customField.AppendChild(fieldType);
-                    condigCOTask.AppendChild(customField);
+                    configCOTask.AppendChild(customField);
 
                 }
 
@@ -904,25 +898,25 @@ namespace Project.LanteRia.SAP
             {
                
                 XmlNode conversion = configCO.SelectSingleNode("descendant::Tasks/Task/TagConversion");
-                condigCOTask = conversion.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigTagTagName, "");
+                configCOTask = conversion.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigTagTagName, "");
                 XmlNode tagName = conversion.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigTagNameTagName, "");
                 tagName.InnerXml = sTagName;
 
                 // TagName must remain the first child of the new Tag.
-                condigCOTask.AppendChild(tagName);
+                configCOTask.AppendChild(tagName);
 
-                XmlNode customField = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, "CustomField", "");
-                XmlNode fieldID = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldIDTagName, "");
-                XmlNode fieldType = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldTypeTagName, "");
+                XmlNode customField = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, "CustomField", "");
+                XmlNode fieldID = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldIDTagName, "");
+                XmlNode fieldType = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldTypeTagName, "");
 
                 fieldID.InnerXml = sValue;
                 fieldType.InnerXml = sFieldType;
 
                 customField.AppendChild(fieldID);
                 customField.AppendChild(fieldType);
-                condigCOTask.AppendChild(customField);
+                configCOTask.AppendChild(customField);
 
-                conversion.AppendChild(condigCOTask);
+                conversion.AppendChild(configCOTask);
             }
 
 
@@ -937,26 +931,26 @@ namespace Project.LanteRia.SAP
             string sFieldType)
         {
 
-            XmlNode condigCOTask = configCO.SelectSingleNode("descendant::AdditionalTags/Task/TagConversion/Tag[TagName = '" + sTagName + "']");
-            if (condigCOTask != null)
+            XmlNode configCOTask = configCO.SelectSingleNode("descendant::AdditionalTags/Task/TagConversion/Tag[TagName = '" + sTagName + "']");
+            if (configCOTask != null)
             {
-                if (condigCOTask.SelectSingleNode("child::CustomField") != null)
+                if (configCOTask.SelectSingleNode("child::CustomField") != null)
                 {
-                    condigCOTask.SelectSingleNode("child::CustomField/FieldID").InnerXml = sValue;
-                    condigCOTask.SelectSingleNode("child::CustomField/FieldType").InnerXml = sFieldType;
+                    configCOTask.SelectSingleNode("child::CustomField/FieldID").InnerXml = sValue;
+                    configCOTask.SelectSingleNode("child::CustomField/FieldType").InnerXml = sFieldType;
                 }
                 else
                 {
-                    XmlNode customField = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, "CustomField", "");
-                    XmlNode fieldID = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldIDTagName, "");
-                    XmlNode fieldType = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldTypeTagName, "");
+                    XmlNode customField = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, "CustomField", "");
+                    XmlNode fieldID = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldIDTagName, "");
+                    XmlNode fieldType = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldTypeTagName, "");
 
                     fieldID.InnerXml = sValue;
                     fieldType.InnerXml = sFieldType;
 
                     customField.AppendChild(fieldID);
                     customField.AppendChild(fieldType);
-                    condigCOTask.AppendChild(customField);
+                    configCOTask.AppendChild(customField);
 
                 }
 
@@ -965,25 +959,25 @@ namespace Project.LanteRia.SAP
             {
 
                 XmlNode conversion = configCO.SelectSingleNode("descendant::AdditionalTags/Task/TagConversion");
-                condigCOTask = conversion.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigTagTagName, "");
+                configCOTask = conversion.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigTagTagName, "");
                 XmlNode tagName = conversion.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigTagNameTagName, "");
                 tagName.InnerXml = sTagName;
 
                 // TagName must remain the first child of the new Tag.
-                condigCOTask.AppendChild(tagName);
+                configCOTask.AppendChild(tagName);
 
-                XmlNode customField = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, "CustomField", "");
-                XmlNode fieldID = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldIDTagName, "");
-                XmlNode fieldType = condigCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldTypeTagName, "");
+                XmlNode customField = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, "CustomField", "");
+                XmlNode fieldID = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldIDTagName, "");
+                XmlNode fieldType = configCOTask.OwnerDocument.CreateNode(XmlNodeType.Element, ConfigFieldTypeTagName, "");
 
                 fieldID.InnerXml = sValue;
                 fieldType.InnerXml = sFieldType;
 
                 customField.AppendChild(fieldID);
                 customField.AppendChild(fieldType);
-                condigCOTask.AppendChild(customField);
+                configCOTask.AppendChild(customField);
 
-                conversion.AppendChild(condigCOTask);
+                conversion.AppendChild(configCOTask);
             }
 
 

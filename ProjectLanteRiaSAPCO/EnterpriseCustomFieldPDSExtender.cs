@@ -51,7 +51,7 @@ namespace Project.LanteRia.SAP.CO
 		{
 			// Holds the step currently under way, so the catch block can say where the failure
 			// happened.
-			String sContinueChekeing = "";
+			String sCurrentStep = "";
 			// Results are built up as raw XML and written into the reply without escaping.
 			String Return = "<CustomFields>";
 			Database data = null;
@@ -63,7 +63,7 @@ namespace Project.LanteRia.SAP.CO
 				// The connection was just opened, so this clears an empty list.
 				data.ParameterClear();
 
-				String destinationUID;
+				String destinationID;
 				String fieldID;
 				String fieldValue;
 				String sqlstatement;
@@ -76,19 +76,18 @@ namespace Project.LanteRia.SAP.CO
 
 				// These searches use descendant::, so ProjectID and ProjectName are found at any
 				// depth below the command.
-				sContinueChekeing = "Error read ProjectID or ProjectName from request";
+				sCurrentStep = "Error read ProjectID or ProjectName from request";
 				// Uses raw inner XML, so an escaped value comes through still escaped.
 				if (this.IsRequestProperty("descendant::*[name(.) = 'ProjectID']")) projectID = this.RequestProperty("descendant::*[name(.) = 'ProjectID']");
 				if (this.IsRequestProperty("descendant::*[name(.) = 'ProjectName']")) projectName = this.RequestProperty("descendant::*[name(.) = 'ProjectName']");
 
-				sContinueChekeing = "Error read project Id from database";
+				sCurrentStep = "Error read project Id from database";
 				// An ID given in the request takes priority over the name.
 				if (projectID.Equals(""))
 				{
 					// Returns an error reply with status 1016 when both the ID and the name are
 					// missing; the connection is closed in the finally block.
 					if (projectName.Equals("")) return this.ReplyError(1016, "ProjectID and ProjectName are missing");
-					sqlstatement = "";
 					// If the name matches more than one project, the first row returned is used.
 					sqlstatement = "SELECT PROJ_ID FROM MSP_PROJECTS WHERE (PROJ_NAME = @ProjectName)";
 					data.ParameterClear();
@@ -106,7 +105,7 @@ namespace Project.LanteRia.SAP.CO
 				// so nested CustomField elements count as well.
 				for (int nCount = 1; nCount <= this.RequestPropertyCount("descendant::*[name(.) = 'CustomField']"); nCount++)
 				{
-					sContinueChekeing = "Error read custom fields from request";
+					sCurrentStep = "Error read custom fields from request";
 					// Each field's inner XML is wrapped in its own root so it can be loaded as a
 					// separate document.
 					doc.LoadXml("<CustomField>" + this.RequestProperty("descendant::*[name(.) = 'CustomField']", nCount) + "</CustomField>");
@@ -114,18 +113,18 @@ namespace Project.LanteRia.SAP.CO
 					Node = doc.DocumentElement;
 					// A missing element makes this return an error reply with status 1016; fields
 					// already written stay written.
-					if (Node.SelectSingleNode("descendant::*[name(.) = 'DestinationID']") != null) destinationUID = Node.SelectSingleNode("descendant::*[name(.) = 'DestinationID']").InnerText; else return this.ReplyError(1016, "DestinationID missing");
+					if (Node.SelectSingleNode("descendant::*[name(.) = 'DestinationID']") != null) destinationID = Node.SelectSingleNode("descendant::*[name(.) = 'DestinationID']").InnerText; else return this.ReplyError(1016, "DestinationID missing");
 					// The same rules apply to FieldID.
 					if (Node.SelectSingleNode("descendant::*[name(.) = 'FieldID']") != null) fieldID = Node.SelectSingleNode("descendant::*[name(.) = 'FieldID']").InnerText; else return this.ReplyError(1016, "FieldID missing");
 					// The value is stored as it is; it goes to the database as a parameter.
 					if (Node.SelectSingleNode("descendant::*[name(.) = 'Value']") != null) fieldValue = Node.SelectSingleNode("descendant::*[name(.) = 'Value']").InnerText; else return this.ReplyError(1016, "Value missing");
 
 					data.ParameterClear();
-					// Despite the name, this is the task's TASK_ID within the project.
-					data.Parameter("@TaskID", SqlDbType.NVarChar, destinationUID);
+					// The DestinationID is the task's TASK_ID within the project.
+					data.Parameter("@TaskID", SqlDbType.NVarChar, destinationID);
 					data.Parameter("@ProjectID", SqlDbType.NVarChar, projectID);
 					// If there is no matching task, the result is null and ToString throws.
-					String custUID = data.ExecuteScalarQuery("SELECT TASK_UID FROM MSP_TASKS WHERE (TASK_ID = @TaskID)AND (PROJ_ID = @ProjectID)").ToString();
+					String taskUID = data.ExecuteScalarQuery("SELECT TASK_UID FROM MSP_TASKS WHERE (TASK_ID = @TaskID)AND (PROJ_ID = @ProjectID)").ToString();
 
 					// A missing FieldType makes SelectSingleNode return null and this line throws.
 					switch (Node.SelectSingleNode("descendant::*[name(.) = 'FieldType']").InnerText)
@@ -141,12 +140,12 @@ namespace Project.LanteRia.SAP.CO
 							break;
 						// Only type 5 writes a value, and it is stored as text.
 						case "5":
-							sContinueChekeing = "Error in write custom field to database";
+							sCurrentStep = "Error in write custom field to database";
 							// Each result holds the row count returned by the text update.
 							Return = Return + 
 								"<CustomField><DestinationID>" + 
-								destinationUID + "</DestinationID><result>" +
-								EnterpriseCustomTextFieldValueUpdate(data, custUID, fieldID, projectID, fieldValue, category)
+								destinationID + "</DestinationID><result>" +
+								EnterpriseCustomTextFieldValueUpdate(data, taskUID, fieldID, projectID, fieldValue, category)
 								+ "</result></CustomField>";
 							// The loop then moves on to the next field.
 							break;
@@ -157,7 +156,7 @@ namespace Project.LanteRia.SAP.CO
 							return this.ReplyError(1000 + 8000, Node.SelectSingleNode("FieldType").InnerText + " is not a valid field type!");
 					}
 				}
-				sContinueChekeing = "Error close Connection";
+				sCurrentStep = "Error close Connection";
 				// Reached only after every field succeeds.
 				data.CloseConnection();
 				// The result XML is written into the reply without escaping.
@@ -167,7 +166,7 @@ namespace Project.LanteRia.SAP.CO
 			{
 				// The partial result XML is included in the error message, which the writer
 				// escapes.
-				return this.ReplyError(1, sContinueChekeing + " / " + Return + " / " + e.Message);
+				return this.ReplyError(1, sCurrentStep + " / " + Return + " / " + e.Message);
 			}
 			finally
 			{
@@ -204,7 +203,6 @@ namespace Project.LanteRia.SAP.CO
 			// The count from the branch that ran, update or insert.
 			result += data.ExecuteCommandQuery(sqlstatement);
 
-			sqlstatement = "";
 			sqlstatement = "UPDATE    MSP_PROJECTS ";
 			// Sets both flags to 1 whenever any field is written.
 			sqlstatement = sqlstatement + "SET PROJ_EXT_EDITED = 1, PROJ_EXT_EDITED_TEXT = 1 ";
