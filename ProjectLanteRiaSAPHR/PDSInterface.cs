@@ -121,7 +121,7 @@ namespace Project.LanteRia.SAP.HR
 			stringBuilder.Append("<Columns><Column><UID>"+EscapeXml(customFieldUID)+"</UID><Value>"+EscapeXml(customFieldValue)+"</Value></Column></Columns>");
 			stringBuilder.Append("</ResourceCodeValuesUpdate></Request>");
 
-			string resultXML = CallPDS(stringBuilder.ToString());
+			CallPDS(stringBuilder.ToString());
 		}
 
 		/// <summary>
@@ -197,10 +197,9 @@ namespace Project.LanteRia.SAP.HR
 			//</resource>
 			//</resources>
 			//</Reply>
-			string resultXML = null;
 			// CallPDS throws on a bad HRESULT or STATUS, so a reply that gets here has reported
 			// success.
-			resultXML = CallPDS(stringBuilder.ToString());
+			string resultXML = CallPDS(stringBuilder.ToString());
 			
 			if ( resultXML != null ) 
 			{
@@ -211,9 +210,7 @@ namespace Project.LanteRia.SAP.HR
 				Hashtable valuesCollection = parser.Values;
 				// The reply is looked up by resource name; a reply without <name> gives the UID
 				// of its one resource under "".
-				string uid = (string)(valuesCollection[resource.Name] ?? valuesCollection[""]);
-
-				return uid;
+				return (string)(valuesCollection[resource.Name] ?? valuesCollection[""]);
 			}
 			else
 				return null;
@@ -288,8 +285,7 @@ namespace Project.LanteRia.SAP.HR
 //			</ResourcesUpdate>^M
 //			</Request>^M
 
-			StringBuilder stringBuilder = null;
-			stringBuilder = new StringBuilder();
+			StringBuilder stringBuilder = new StringBuilder();
 
 			stringBuilder.Append("<Request><ResourcesUpdate><Resources>");
 			stringBuilder.Append("<Resource><ResourceUID>"+EscapeXml(resource.projResourceUID)+"</ResourceUID>");
@@ -415,8 +411,7 @@ namespace Project.LanteRia.SAP.HR
 //			</ResourcesDelete>
 //			</Request>
 
-			StringBuilder stringBuilder = null;
-			stringBuilder = new StringBuilder();
+			StringBuilder stringBuilder = new StringBuilder();
 
 			stringBuilder.Append("<Request><ResourcesDelete>");
 			// The suffix is sent to the server alongside the delete request.
@@ -448,8 +443,7 @@ namespace Project.LanteRia.SAP.HR
 //			</ResourceDeactivate>
 //			</Request>
 
-			StringBuilder stringBuilder = null;
-			stringBuilder = new StringBuilder();
+			StringBuilder stringBuilder = new StringBuilder();
 
 			stringBuilder.Append("<Request><ResourceDeactivate>");
 			stringBuilder.Append("<ResourceUID>"+EscapeXml(resourceUID)+"</ResourceUID>");
@@ -651,12 +645,12 @@ namespace Project.LanteRia.SAP.HR
 			}
 			Type pdsType		= pds.GetType();
 		
-			object[] myarr  = new object[]{sessionCookie, xmlCommand};
+			object[] arguments  = new object[]{sessionCookie, xmlCommand};
 		
 			// Late-bound call through reflection; the cookie routes the request to the caller's
 			// session.
 			string reply		=	(string)pdsType.InvokeMember("SOAPXmlRequest", System.Reflection.BindingFlags.InvokeMethod,
-				null, pds, myarr);
+				null, pds, arguments);
 
 			// Check the reply for errors:
 			XmlDocument xml = new XmlDocument();

@@ -28,7 +28,7 @@ namespace Project.LanteRia.SAP.HR
 		private string defaultStandardRate = "100";
 		private string defaultOvertimeRate = "120";
 
-		private string EROC_ORANGIZATION = "205521540";
+		private string EROC_ORGANIZATION = "205521540";
 		private string EROC_SAPID = "205521542";
 		private string EROC_ISMANAGER = "205521543";
 
@@ -145,7 +145,7 @@ namespace Project.LanteRia.SAP.HR
 			catch(Exception e)
 			{
 				XmlNode err = xmlLog.SelectSingleNode("/ProcessHR/Error");
-				err.InnerText = e.ToString() + e.Source.ToString() + e.StackTrace;
+				err.InnerText = e.ToString() + e.Source + e.StackTrace;
 				throw;
 			}
 			finally
@@ -291,7 +291,7 @@ namespace Project.LanteRia.SAP.HR
 			// The three field IDs keep their built-in values unless the configuration supplies a
 			// replacement.
 			if(orgUnitField != null)
-				EROC_ORANGIZATION = orgUnitField;
+				EROC_ORGANIZATION = orgUnitField;
 			if(sapIDField != null)
 				EROC_SAPID = sapIDField;
 			if(isManagerField != null)
@@ -305,102 +305,82 @@ namespace Project.LanteRia.SAP.HR
 			//Logging
 			XmlNode lognode = xmlLog.SelectSingleNode("/ProcessHR/Settings");
 			XmlAttribute att = null;
-			string valueText = null;
 			
 			att = xmlLog.CreateAttribute("activateRes");
-			valueText = ActivateResources.ToString();
-			att.Value = valueText;
+			att.Value = ActivateResources.ToString();
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("deactivateRes");
-			valueText = DeactivateResources.ToString();
-			att.Value = valueText;
+			att.Value = DeactivateResources.ToString();
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("includeNTAccount");
-			valueText = includeNTAccount.ToString();
-			att.Value = valueText;
+			att.Value = includeNTAccount.ToString();
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("orgUnitField");
-			valueText = EROC_ORANGIZATION;
-			att.Value = valueText;
+			att.Value = EROC_ORGANIZATION;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("sapIDField");
-			valueText = EROC_SAPID;
-			att.Value = valueText;
+			att.Value = EROC_SAPID;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("managerField");
-			valueText = EROC_ISMANAGER;
-			att.Value = valueText;
+			att.Value = EROC_ISMANAGER;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("logPath");
-			valueText = xmlLogFilePath;
-			att.Value = valueText;
+			att.Value = xmlLogFilePath;
 			lognode.Attributes.Append(att);
 			
 			
 			att = xmlLog.CreateAttribute("defaultStdRate");
-			valueText = DefaultStandardRate ;
-			att.Value = valueText;
+			att.Value = DefaultStandardRate;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("defaultOvtRate");
-			valueText = DefaultOvertimeRate;
-			att.Value = valueText;
+			att.Value = DefaultOvertimeRate;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("EmailNameBegin");
-			valueText = emailFormula.NameBegin;
-			att.Value = valueText;
+			att.Value = emailFormula.NameBegin;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("EmailNameEnd");
-			valueText = emailFormula.NameEnd;
-			att.Value = valueText;
+			att.Value = emailFormula.NameEnd;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("EmailSeparator");
-			valueText = emailFormula.Separator;
-			att.Value = valueText;
+			att.Value = emailFormula.Separator;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("EmailDomain");
-			valueText = emailFormula.Domain;
-			att.Value = valueText;
+			att.Value = emailFormula.Domain;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("NTAccNameBegin");
-			valueText = accountFormula.NameBegin;
-			att.Value = valueText;
+			att.Value = accountFormula.NameBegin;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("NTAccNameEnd");
-			valueText = accountFormula.NameEnd;
-			att.Value = valueText;
+			att.Value = accountFormula.NameEnd;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("NTAccNameBeginFunction");
-			valueText = accountFormula.FormulaForNameBegin;
-			att.Value = valueText;
+			att.Value = accountFormula.FormulaForNameBegin;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("NTAccNameEndFunction");
-			valueText = accountFormula.FormulaForNameEnd;
-			att.Value = valueText;
+			att.Value = accountFormula.FormulaForNameEnd;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("NTAccSeparator");
-			valueText = accountFormula.Separator;
-			att.Value = valueText;
+			att.Value = accountFormula.Separator;
 			lognode.Attributes.Append(att);
 			
 			att = xmlLog.CreateAttribute("NTAccDomain");
-			valueText = accountFormula.Domain;
-			att.Value = valueText;
+			att.Value = accountFormula.Domain;
 			lognode.Attributes.Append(att);
 			
 			
@@ -408,13 +388,13 @@ namespace Project.LanteRia.SAP.HR
 				"Software\\Microsoft\\Project\\LanteRia\\SAP");
 			if(registrykey!=null)
 			{
-				object obj = registrykey.GetValue("forceDeleteResources");
-				if(obj != null)
+				object forceDelete = registrykey.GetValue("forceDeleteResources");
+				if(forceDelete != null)
 				{
 					// Only the exact lower-case string "true" enables forced deletion; any other
 					// value, a missing value or a missing key gives deactivation instead of
 					// deletion.
-					if(obj.ToString().Equals("true"))
+					if(forceDelete.ToString().Equals("true"))
 						forceResourceDelete = true;
 					else
 						forceResourceDelete = false;
@@ -548,20 +528,20 @@ namespace Project.LanteRia.SAP.HR
 						{
 							pds.ActivateResource(resUID);
 
-							XmlNode item1 = xmlLog.CreateElement("Success");
-							item1.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
-							activateTree.AppendChild(item1);
+							XmlNode success = xmlLog.CreateElement("Success");
+							success.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
+							activateTree.AppendChild(success);
 						}
 						catch(Exception e)
 						{
-							XmlNode item2 = xmlLog.CreateElement("Failed");
-							XmlNode reason1 = xmlLog.CreateElement("Reason");
+							XmlNode failed = xmlLog.CreateElement("Failed");
+							XmlNode reason = xmlLog.CreateElement("Reason");
 
-							item2.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
-							reason1.InnerText = e.ToString();
-							item2.AppendChild(reason1);
+							failed.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
+							reason.InnerText = e.ToString();
+							failed.AppendChild(reason);
 
-							activateTree.AppendChild(item2);
+							activateTree.AppendChild(failed);
 						}
 					}
 				}
@@ -590,21 +570,21 @@ namespace Project.LanteRia.SAP.HR
 								completeHRData(theResource);
 								pds.UpdateResource(theResource,includeNTAccount);
 
-								XmlNode item1 = xmlLog.CreateElement("Success");
+								XmlNode success = xmlLog.CreateElement("Success");
 
-								item1.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
-								updateTree.AppendChild(item1);
+								success.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
+								updateTree.AppendChild(success);
 							}
 							catch(Exception e)
 							{
-								XmlNode item2 = xmlLog.CreateElement("Failed");
-								XmlNode reason1 = xmlLog.CreateElement("Reason");
+								XmlNode failed = xmlLog.CreateElement("Failed");
+								XmlNode reason = xmlLog.CreateElement("Reason");
 
-								item2.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
-								reason1.InnerText = e.ToString();
-								item2.AppendChild(reason1);
+								failed.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
+								reason.InnerText = e.ToString();
+								failed.AppendChild(reason);
 
-								updateTree.AppendChild(item2);
+								updateTree.AppendChild(failed);
 							}
 
 						}
@@ -642,20 +622,20 @@ namespace Project.LanteRia.SAP.HR
 							pds.UpdateResourceCodeValueCustomField(projUID,EROC_SAPID,theResource.SAPEmployeeID);
 
 							// Write log
-							XmlNode item1 = xmlLog.CreateElement("Success");
-							item1.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
-							createTree.AppendChild(item1);
+							XmlNode success = xmlLog.CreateElement("Success");
+							success.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
+							createTree.AppendChild(success);
 						}
 						catch(Exception e)
 						{
-							XmlNode item2 = xmlLog.CreateElement("Failed");
-							XmlNode reason1 = xmlLog.CreateElement("Reason");
+							XmlNode failed = xmlLog.CreateElement("Failed");
+							XmlNode reason = xmlLog.CreateElement("Reason");
 
-							item2.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
-							reason1.InnerText = e.ToString();
-							item2.AppendChild(reason1);
+							failed.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
+							reason.InnerText = e.ToString();
+							failed.AppendChild(reason);
 
-							createTree.AppendChild(item2);
+							createTree.AppendChild(failed);
 						}
 						finally
 						{
@@ -688,21 +668,21 @@ namespace Project.LanteRia.SAP.HR
 							else
 								pds.DeactivateResource(resUID);
 
-							XmlNode item1 = xmlLog.CreateElement("Success");
+							XmlNode success = xmlLog.CreateElement("Success");
 
-							item1.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
-							deActivateTree.AppendChild(item1);
+							success.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
+							deActivateTree.AppendChild(success);
 						}
 						catch(Exception e)
 						{
-							XmlNode item2 = xmlLog.CreateElement("Failed");
-							XmlNode reason1 = xmlLog.CreateElement("Reason");
+							XmlNode failed = xmlLog.CreateElement("Failed");
+							XmlNode reason = xmlLog.CreateElement("Reason");
 
-							item2.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
-							reason1.InnerText = e.ToString();
-							item2.AppendChild(reason1);
+							failed.AppendChild(xmlLog.ImportNode(theResource.ToXml(),true));
+							reason.InnerText = e.ToString();
+							failed.AppendChild(reason);
 
-							deActivateTree.AppendChild(item2);
+							deActivateTree.AppendChild(failed);
 						}
 					}
 				}
@@ -743,7 +723,7 @@ namespace Project.LanteRia.SAP.HR
 
 				// Outline values are looked up under the organisation field ID; the returned table
 				// maps code value keys to value text.
-				Hashtable outline = (Hashtable)resourceCodeValues[EROC_ORANGIZATION];
+				Hashtable outline = (Hashtable)resourceCodeValues[EROC_ORGANIZATION];
 				//organizational EROC does not exist
 				if(outline == null)
 				{
@@ -790,7 +770,7 @@ namespace Project.LanteRia.SAP.HR
 
 										// Write EROC Node
 										pds.UpdateEnterpriseResourceOutlineCodeValue(res.projResourceUID,
-											EROC_ORANGIZATION,
+											EROC_ORGANIZATION,
 											orgUnitCodeValue);
 
 										// Write EROC IsManager field
@@ -799,20 +779,20 @@ namespace Project.LanteRia.SAP.HR
 											resMapping.isManager.ToString());
 
 										// Write log entry
-										XmlNode item1 = xmlLog.CreateElement("Success");
-										item1.AppendChild(xmlLog.ImportNode(resMapping.ToXml(),true));
-										mappingsEntry.AppendChild(item1);
+										XmlNode success = xmlLog.CreateElement("Success");
+										success.AppendChild(xmlLog.ImportNode(resMapping.ToXml(),true));
+										mappingsEntry.AppendChild(success);
 									}
 									catch(Exception e)
 									{
-										XmlNode item2 = xmlLog.CreateElement("Failed");
+										XmlNode failed = xmlLog.CreateElement("Failed");
 										XmlNode reason = xmlLog.CreateElement("Reason");
 
-										item2.AppendChild(xmlLog.ImportNode(resMapping.ToXml(),true));
+										failed.AppendChild(xmlLog.ImportNode(resMapping.ToXml(),true));
 										reason.InnerText = e.ToString();
-										item2.AppendChild(reason);
+										failed.AppendChild(reason);
 
-										mappingsEntry.AppendChild(item2);
+										mappingsEntry.AppendChild(failed);
 									}
 									finally
 									{
@@ -822,14 +802,14 @@ namespace Project.LanteRia.SAP.HR
 								}
 								else
 								{
-									XmlNode item2 = xmlLog.CreateElement("Failed");
+									XmlNode failed = xmlLog.CreateElement("Failed");
 									XmlNode reason = xmlLog.CreateElement("Reason");
 
-									item2.AppendChild(xmlLog.ImportNode(resMapping.ToXml(),true));
+									failed.AppendChild(xmlLog.ImportNode(resMapping.ToXml(),true));
 									reason.InnerText = "The organisation unit can't be retrieved !";
-									item2.AppendChild(reason);
+									failed.AppendChild(reason);
 
-									mappingsEntry.AppendChild(item2);
+									mappingsEntry.AppendChild(failed);
 								} // orgUnitCodeValue != null
 							} // resMapping != null
 						} // res != null
@@ -868,22 +848,22 @@ namespace Project.LanteRia.SAP.HR
 				{
 					structureAsXML = GetNodeStructureAsXML(orgRoot);
 
-					pds.UpdateEnterpriseOutlineCodeValues(EROC_ORANGIZATION,structureAsXML);
+					pds.UpdateEnterpriseOutlineCodeValues(EROC_ORGANIZATION,structureAsXML);
 
-					XmlNode item1 = xmlLog.CreateElement("Success");
-					item1.AppendChild(xmlLog.ImportNode(orgRoot.ToXml(),true));
-					orgStructureEntry.AppendChild(item1);
+					XmlNode success = xmlLog.CreateElement("Success");
+					success.AppendChild(xmlLog.ImportNode(orgRoot.ToXml(),true));
+					orgStructureEntry.AppendChild(success);
 				}
 				catch(Exception e)
 				{
-					XmlNode item1 = xmlLog.CreateElement("Failed");
+					XmlNode failed = xmlLog.CreateElement("Failed");
 					XmlNode reason = xmlLog.CreateElement("Reason");
 
-					item1.AppendChild(xmlLog.ImportNode(orgRoot.ToXml(),true));
+					failed.AppendChild(xmlLog.ImportNode(orgRoot.ToXml(),true));
 					reason.InnerText = e.ToString();
-					item1.AppendChild(reason);
+					failed.AppendChild(reason);
 
-					orgStructureEntry.AppendChild(item1);
+					orgStructureEntry.AppendChild(failed);
 				}
 				finally
 				{
@@ -1005,8 +985,7 @@ namespace Project.LanteRia.SAP.HR
 			if(returnList.Count == 0)
 				return null;
 
-			Project.LanteRia.SAP.HR.Data.HumanResource[] ret =  (Project.LanteRia.SAP.HR.Data.HumanResource[])returnList.ToArray(typeof(Project.LanteRia.SAP.HR.Data.HumanResource));
-			return ret;
+			return (Project.LanteRia.SAP.HR.Data.HumanResource[])returnList.ToArray(typeof(Project.LanteRia.SAP.HR.Data.HumanResource));
 		}
 
 		/// <summary>

@@ -48,8 +48,7 @@ namespace Project.LanteRia.SAP.HR.Data
 				return null;
 			else
 			{
-				OrganizationUnit[] output = (OrganizationUnit[])this.childs.ToArray( typeof(OrganizationUnit) );
-				return output;
+				return (OrganizationUnit[])this.childs.ToArray( typeof(OrganizationUnit) );
 			}
 		}
 

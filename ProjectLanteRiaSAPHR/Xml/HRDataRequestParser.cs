@@ -83,7 +83,7 @@ namespace Project.LanteRia.SAP.HR.Xml
 
 			XmlValidatingReader xmlParser = null;
 
-			System.Xml.Schema.XmlSchemaCollection schemaReader = new  System.Xml.Schema.XmlSchemaCollection(); 
+			System.Xml.Schema.XmlSchemaCollection schemaCollection = new  System.Xml.Schema.XmlSchemaCollection(); 
 			System.Xml.Schema.ValidationEventHandler xmlSchemaHandler = new System.Xml.Schema.ValidationEventHandler(this.schemaError);
 			
 			// The schema is an embedded resource of this assembly.
@@ -91,14 +91,12 @@ namespace Project.LanteRia.SAP.HR.Xml
 			Assembly myAssembly = Assembly.GetExecutingAssembly();
 			Stream schemaStream = myAssembly.GetManifestResourceStream( "Project.LanteRia.SAP.HR.ProcessHRDataSAP.xsd" );
 			
-			StringReader configReader = new StringReader(xmlText);
-
 			// Parsed as an element fragment with the embedded XSD; external resolution is off.
 			xmlParser = new XmlValidatingReader(xmlText, XmlNodeType.Element, context);
 			xmlParser.XmlResolver = null;
-			schemaReader.Add(null, new XmlTextReader( schemaStream ));
+			schemaCollection.Add(null, new XmlTextReader( schemaStream ));
 			xmlParser.ValidationType = ValidationType.Schema;
-			xmlParser.Schemas.Add(schemaReader);
+			xmlParser.Schemas.Add(schemaCollection);
 
 			this.resources=null;
 			this.mappings=null;

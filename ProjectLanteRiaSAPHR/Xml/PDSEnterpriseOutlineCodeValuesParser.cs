@@ -115,8 +115,8 @@ Results:
 				throw new ArgumentNullException();
 
 			StringReader reader = new StringReader(xmlText);
-			XmlReader xmlReader= new XmlTextReader(reader);
-			((XmlTextReader)xmlReader).XmlResolver=null;
+			XmlTextReader xmlReader= new XmlTextReader(reader);
+			xmlReader.XmlResolver=null;
 
 			// All state is cleared so one parser instance can be reused for several replies.
 			outlineCodes = null;

@@ -114,10 +114,10 @@ namespace Project.LanteRia.SAP.HR.Xml
 				throw new ArgumentNullException();
 
 			StringReader reader = new StringReader(xmlText);
-			XmlReader xmlReader= new XmlTextReader(reader);
-			((XmlTextReader)xmlReader).XmlResolver=null;
+			XmlTextReader xmlReader= new XmlTextReader(reader);
+			xmlReader.XmlResolver=null;
 
-			((XmlTextReader)xmlReader).WhitespaceHandling=WhitespaceHandling.None;
+			xmlReader.WhitespaceHandling=WhitespaceHandling.None;
 
 			values = null;
 			currentValueName = null;

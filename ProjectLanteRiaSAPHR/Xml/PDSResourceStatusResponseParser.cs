@@ -91,8 +91,8 @@ namespace Project.LanteRia.SAP.HR.Xml
 				throw new ArgumentNullException();
 
 			StringReader reader = new StringReader(xmlText);
-			XmlReader xmlReader= new XmlTextReader(reader);
-			((XmlTextReader)xmlReader).XmlResolver=null;
+			XmlTextReader xmlReader= new XmlTextReader(reader);
+			xmlReader.XmlResolver=null;
               
 			resources = null;
 			currentResource = null;
