@@ -27,7 +27,7 @@ namespace PDSInterface
 			strURL = strURL + "/LgnIntAu.asp";
 			
 			// Create a new HttpWebRequest object for the specified resource.
-			HttpWebRequest pdsLogonRequest = (HttpWebRequest)WebRequest.Create(strURL.ToString());
+			HttpWebRequest pdsLogonRequest = (HttpWebRequest)WebRequest.Create(strURL);
 
 			CookieContainer cookies = new CookieContainer();
 			pdsLogonRequest.CookieContainer = cookies;
@@ -455,8 +455,7 @@ namespace PDSInterface
 			xtw.Indentation = 3;
 			xmldoc.DocumentElement.WriteContentTo(xtw);
 			xtw.Flush();
-			string formatted = sw.ToString();
-			return formatted;
+			return sw.ToString();
 		}
 
 		public string PrettyPrint(XmlNode xmlDoc)
@@ -467,8 +466,7 @@ namespace PDSInterface
 			xtw.Indentation = 3;
 			xmlDoc.WriteContentTo(xtw);
 			xtw.Flush();
-			string formatted = sw.ToString();
-			return formatted;
+			return sw.ToString();
 		}
 	}
 }

@@ -247,9 +247,8 @@ namespace Project.LanteRia.SAP.FI
 				try
 				{
 					string SAPID, ResID;
-					string SQLCmd = string.Empty;
-					string NodeRoot = string.Empty;
-					string NodeRow = string.Empty;
+					string OutputPath = string.Empty;
+					string Location = string.Empty;
 					DataRow[] Rows = null;
 					ArrayList SAPIDs = new ArrayList();
 					ArrayList DateLines = new ArrayList();
@@ -284,12 +283,12 @@ namespace Project.LanteRia.SAP.FI
 					// requesting user's rights.
 					GetActuals.MSProjectServerCookie = SOAPRequestCookie;
 
-					NodeRoot = Config.GetConfigProjectServerURL();
+					Location = Config.GetConfigProjectServerURL();
 					// Guarantees exactly one slash before "PDS.wsdl" whether or not the configured
 					// URL ends with one.
-					if (!NodeRoot.EndsWith("/"))
-						NodeRoot = NodeRoot + "/";
-					GetActuals.MSProjectServerURL = NodeRoot + "PDS.wsdl";
+					if (!Location.EndsWith("/"))
+						Location = Location + "/";
+					GetActuals.MSProjectServerURL = Location + "PDS.wsdl";
 
 					GetActuals.StartDateAsString = RequestProperty("PeriodStart");
 					GetActuals.EndDateAsString = RequestProperty("PeriodFinish");
@@ -389,12 +388,12 @@ namespace Project.LanteRia.SAP.FI
 
 					EventLog.WriteLogEntry("SAPFIPDSExtender: XML output stream generated successfully.", EventLogEntryType.Information);
 
-					NodeRoot = Config.GetConfigFIStyleSheetPath();
-					SQLCmd = Config.GetConfigOutputFilePath();
+					Location = Config.GetConfigFIStyleSheetPath();
+					OutputPath = Config.GetConfigOutputFilePath();
 					// The flat file is optional. It is written only when both the stylesheet and
 					// output paths are configured. Failures are logged as warnings and the XML
 					// reply is still returned.
-					if ((NodeRoot != string.Empty) & (SQLCmd != string.Empty))
+					if ((Location != string.Empty) & (OutputPath != string.Empty))
 					{
 						StreamWriter XslStream = null;
 						try
@@ -404,10 +403,10 @@ namespace Project.LanteRia.SAP.FI
 
 							XslTransform XSL = new XslTransform();
 							// Overwrites any existing output file rather than appending.
-							XslStream = new StreamWriter(SQLCmd, false);
+							XslStream = new StreamWriter(OutputPath, false);
 
-							XSL.Load(NodeRoot);
-							XSL.Transform((IXPathNavigable)Xml, null, (TextWriter)XslStream, null);
+							XSL.Load(Location);
+							XSL.Transform(Xml, null, XslStream, null);
 							XslStream.Flush();
 							XslStream.Close();
 

@@ -73,11 +73,7 @@ namespace InfoPath.Samples
     /// </summary>
     public string GetText(string sDataURL)
     {
-      string strReturnValue = null;
-      
-      strReturnValue = sDataURL + " -> Is what you typed!"; 
-
-      return strReturnValue;
+      return sDataURL + " -> Is what you typed!";
     }
 
 //Custom code begin
