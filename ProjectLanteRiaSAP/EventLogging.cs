@@ -13,10 +13,10 @@ namespace Project.LanteRia.SAP
         public EventLogging()
         {
             _EventLog = new EventLog();
-            Configuration mconfig = new Configuration();
+            Configuration config = new Configuration();
 
-            mconfig.Reload();
-            _EventLogLevel = mconfig.GetConfigLoggingLevel();
+            config.Reload();
+            _EventLogLevel = config.GetConfigLoggingLevel();
 
         }
 
@@ -25,10 +25,10 @@ namespace Project.LanteRia.SAP
 
             _EventLog = new EventLog();
 
-            Configuration mconfig = new Configuration();
+            Configuration config = new Configuration();
 
-            mconfig.Reload();
-            _EventLogLevel = mconfig.GetConfigLoggingLevel();
+            config.Reload();
+            _EventLogLevel = config.GetConfigLoggingLevel();
 
             _EventLogName = EventlogName;
 

@@ -27,8 +27,8 @@ namespace Project.LanteRia.SAP.HR
 			get{
 				ArrayList result = new ArrayList();				
 				
-				Type resconfig = System.Type.GetType("Project.LanteRia.SAP.HR.Data.HumanResource");
-				PropertyInfo[] infos= resconfig.GetProperties();		
+				Type resType = System.Type.GetType("Project.LanteRia.SAP.HR.Data.HumanResource");
+				PropertyInfo[] infos= resType.GetProperties();		
 				if(infos!=null)
 				{					
 					int infolength=infos.Length;
